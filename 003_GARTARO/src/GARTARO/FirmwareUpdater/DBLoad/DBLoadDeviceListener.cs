@@ -1,0 +1,142 @@
+using System;
+using System.Linq;
+using System.ComponentModel;
+using System.Windows.Threading;
+using System.Management;
+using System.Threading;
+using GARTARO.FirmwareUpdater.DBLoad.OldFWUpdaterCode;
+using GARTARO.FirmwareUpdater.Firmware;
+using System.Diagnostics;
+
+
+namespace GARTARO.FirmwareUpdater.DBLoad
+{
+  /// <summary>
+  /// Polls the loader on a background thread and raises PropertyChanged for "ConnectedDevice" on
+  /// the creating thread's dispatcher whenever the scan result changes.
+  /// </summary>
+  internal class DBLoadDeviceListener : INotifyPropertyChanged
+  {
+    private DBLoadDeviceItem m_connectedBack = null;
+    private Dispatcher m_eventDispatcher;
+    private Thread m_workerThread;
+    private bool m_threadRun;
+
+    private DBLoadResult m_lastScanResult = null;
+    private DBLoadWrapper m_dbloadWrapper;
+    public DBLoadDeviceListener()
+    {
+      // Captured here so that events raised from the worker thread are queued back to the thread
+      // that built the listener.
+      m_eventDispatcher = Dispatcher.CurrentDispatcher;
+      m_dbloadWrapper = new DBLoadWrapper();
+      // The scan runs every second, and each call would otherwise write four debug log lines.
+      m_dbloadWrapper.LogOutput = false;
+
+      this.Start();
+    }
+    ~DBLoadDeviceListener()
+    {
+      Stop();
+    }
+
+
+    private void Stop()
+    {
+      m_threadRun = false;
+      m_workerThread.Join();
+    }
+
+    private void Start()
+    {
+      if ((m_workerThread == null) || m_workerThread.ThreadState == System.Threading.ThreadState.Stopped)
+      {
+        m_workerThread = new Thread(DoScanning);
+        m_workerThread.IsBackground = true;
+        m_workerThread.Name = "DB Listener thread";
+        m_threadRun = true;
+        m_workerThread.Start();
+      }
+    }
+
+
+    private DBLoadResult LastScanResult
+    {
+      get
+      {
+        return m_lastScanResult;
+      }
+      set
+      {
+        DBLoadResult Result = LastScanResult;
+        m_lastScanResult = value;
+        if (null == m_lastScanResult && null == Result)
+          return;
+
+        // Fires only when the result changes, including between null and non-null. BeginInvoke
+        // queues the event rather than waiting on the dispatcher thread.
+        if (!((null == m_lastScanResult) ? (null == Result) :
+          m_lastScanResult.Equals(Result)) && PropertyChanged != null)
+          m_eventDispatcher.BeginInvoke(PropertyChanged, this, new PropertyChangedEventArgs("ConnectedDevice"));
+      }
+    }
+    public DBLoadDeviceItem ConnectedDevice
+    {
+      get
+      {
+        try
+        {
+          if (null != LastScanResult)
+          {
+            // The cached item is rebuilt only when it differs from the current scan, so repeated
+            // reads return the same instance while nothing changes.
+            if ((null != m_connectedBack) && (!m_connectedBack.Equals(LastScanResult)))
+            {
+              m_connectedBack = new DBLoadDeviceItem(LastScanResult);
+            }
+            else if (null == m_connectedBack)
+            {
+              m_connectedBack = new DBLoadDeviceItem(LastScanResult);
+            }
+          }
+          else if ((null == LastScanResult) && (null != m_connectedBack))
+          {
+            m_connectedBack = null;
+          }
+        }
+        catch
+        {
+        }
+        return m_connectedBack;
+      }
+      private set
+      {
+        m_connectedBack = value;
+      }
+    }
+
+    private void DoScanning()
+    {
+      while (m_threadRun)
+      {
+        DBLoadResult Result = m_dbloadWrapper.GetInfo();
+
+        // A disconnected result is stored as null, so consecutive disconnected scans compare equal
+        // and raise no event.
+        if (!Result.Connected)
+        {
+          LastScanResult = null;
+        }
+        else
+        {
+          LastScanResult = Result;
+        }
+        Thread.Sleep(1000);
+      }
+    }
+
+    #region PropertyChanged
+    public event PropertyChangedEventHandler PropertyChanged;
+    #endregion
+  }
+}
