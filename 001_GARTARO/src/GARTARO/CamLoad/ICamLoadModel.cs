@@ -25,6 +25,7 @@ namespace GARTARO.CamLoad
 		ICamLoad ParentCamLoad { get; }
 		ICamLoadDevice ParentDevice { get; }
 		EnumCamLoadDeviceType Type { get; }
+		uint ModelId { get; }
 		string SerialNumber { get; }
 		/// <summary>
 		/// Index is the modelIndex accepted by the index-based ICamLoad overloads.

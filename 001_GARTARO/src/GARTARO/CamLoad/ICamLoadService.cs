@@ -15,5 +15,9 @@ namespace GARTARO.CamLoad
 		/// The ID of the device that owns this service, usable with the ICamLoad device methods.
 		/// </summary>
 		uint DeviceId { get; }
+		/// <summary>
+		/// Creates a single-use launcher for one of this service's actions.
+		/// </summary>
+		ServiceActionLauncher CreateActionLauncher(Enums.EnumDeviceServiceAction action);
 	}
 }
