@@ -22,7 +22,8 @@
 // component indexes are positions. serialRule is a regular expression that a whole serial number
 // must match (without one, any non-empty serial number is valid).
 // Firmware binaries are text: a component binary carries VERSION=<version>; a package binary
-// carries PACKAGE=<version> and one <component>=<version> line per component it installs.
+// carries PACKAGE=<version> and one <component>=<version> line per component it installs; given a
+// .fwr package (a zip), the library reads the package binary in it.
 // Shutter parameter files are text lines KEY=VALUE and must hold SERIAL=<serial number>. Actions:
 // GET_FILE_SERIAL (1), parameters [file, output]: the output gets the file's serial number;
 // UPLOAD_PARAMS (0), parameters [file]: the file's serial must be the model's; stores the file.
@@ -32,6 +33,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -584,11 +586,29 @@ namespace CamLoadNative
 		private static Dictionary<string, string> ReadValues(string file)
 		{
 			Dictionary<string, string> values = new Dictionary<string, string>();
-			foreach (string line in File.ReadAllLines(file).Where(l => l.Contains("=")))
+			foreach (string line in Lines(file).Where(l => l.Contains("=")))
 			{
 				values[line.Substring(0, line.IndexOf('=')).Trim()] = line.Substring(line.IndexOf('=') + 1).Trim();
 			}
 			return values;
+		}
+
+		/// <summary>The lines of a text file; of a .fwr package (a zip), those of the package binary in it.</summary>
+		private static string[] Lines(string file)
+		{
+			using (FileStream stream = File.OpenRead(file))
+			{
+				if (stream.ReadByte() != 'P' || stream.ReadByte() != 'K')
+				{
+					return File.ReadAllLines(file);
+				}
+				stream.Position = 0;
+				using (ZipArchive zip = new ZipArchive(stream))
+				{
+					return zip.Entries.Select(e => new StreamReader(e.Open()).ReadToEnd().Split('\n').Select(l => l.TrimEnd('\r')).ToArray())
+						.FirstOrDefault(lines => lines.Any(l => l.StartsWith("PACKAGE="))) ?? new string[0];
+				}
+			}
 		}
 
 		#endregion

@@ -450,6 +450,15 @@ namespace GARTARO.FirmwareUpdater
             get { return false; }
         }
 
+        /// <summary>
+        /// CamLoad reports no mount, so firmware files limited to mounts never match a CamLoad
+        /// model.
+        /// </summary>
+        public string MountType
+        {
+            get { return string.Empty; }
+        }
+
         #endregion
 
         #region Update Events
@@ -464,7 +473,7 @@ namespace GARTARO.FirmwareUpdater
             {
                 return;
             }
-            if (args.Type != EnumCamLoadEventType.DeviceModified)
+            if (args.Type != EnumCamLoadEventType.CAMLOAD_EVENT_DEVICE_MODEL_DATA_CHANGED)
             {
                 return;
             }
@@ -827,7 +836,7 @@ namespace GARTARO.FirmwareUpdater
                                             ? s_idleComponent
                                             : new UpdatingComponent(value.ComponentName,
                                                                     value.IsFirmwarePackageUpload
-                                                                        ? UpdatingComponentType.DevicePackage
+                                                                        ? UpdatingComponentType.FirmwarePackage
                                                                         : UpdatingComponentType.FirmwareComponent);
             }
         }

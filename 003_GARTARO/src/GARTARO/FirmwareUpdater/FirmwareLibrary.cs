@@ -186,7 +186,7 @@ namespace GARTARO.FirmwareUpdater
                 uniquePath = uniquePath.Remove(0, 4);
             }
             
-            uniquePath = uniquePath.Replace('/', '\\');
+            uniquePath = uniquePath.Replace('/', Path.DirectorySeparatorChar);
 
             // Remove any other illigal chars
             char[] chars = Path.GetInvalidPathChars();

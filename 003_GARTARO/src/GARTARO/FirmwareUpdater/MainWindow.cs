@@ -187,7 +187,7 @@ namespace GARTARO.FirmwareUpdater
           {
             foreach (ICamLoadService fService in services)
             {
-              if (fService.Type == EnumDeviceServiceType.ShutterParams)
+              if (fService.Type == EnumDeviceServiceType.iX_DEVICE_SERVICE_FP_SHUTTER)
               {
                 m_menuItemUploadShutterParams.Visible = true;
                 m_menuItemUploadShutterParams.Text    = fService.Name;

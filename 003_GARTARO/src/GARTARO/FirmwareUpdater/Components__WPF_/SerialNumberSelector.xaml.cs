@@ -287,13 +287,19 @@ namespace GARTARO.FirmwareUpdater.Components__WPF_
 
       public void Execute(object parameter)
       {
-        // A parameter that is not a string is passed on as null.
-        m_owner.EnterSerialNumber(parameter as string);
+        // UseUserEnteredSerialNumber stands for the text the user typed; any other parameter
+        // that is not a string is passed on as null.
+        m_owner.EnterSerialNumber(SerialNumberFrom(parameter));
       }
 
       public bool CanExecute(object parameter)
       {
-        return m_owner.CanEnterSerialNumber(parameter as string);
+        return m_owner.CanEnterSerialNumber(SerialNumberFrom(parameter));
+      }
+
+      private string SerialNumberFrom(object parameter)
+      {
+        return parameter == UseUserEnteredSerialNumber ? m_owner.UserEnteredSerialNumber : parameter as string;
       }
 
       #endregion

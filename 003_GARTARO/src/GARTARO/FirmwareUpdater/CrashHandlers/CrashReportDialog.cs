@@ -74,7 +74,7 @@ namespace GARTARO.FirmwareUpdater.CrashHandlers
 		/// </summary>
 		void SubmitReport()
 		{
-			HttpWebRequest r = (HttpWebRequest)WebRequest.Create("https://feedback.example/LogCrash.ashx");
+			HttpWebRequest r = (HttpWebRequest)WebRequest.Create(Properties.Settings.Default.CrashReportUrl);
 			r.Method = "POST";
 			r.ContentType = "application/x-www-form-urlencoded";
 

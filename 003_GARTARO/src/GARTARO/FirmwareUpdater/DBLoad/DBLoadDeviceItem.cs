@@ -69,33 +69,33 @@ namespace GARTARO.FirmwareUpdater.DBLoad
 
         private static readonly Dictionary<string, EnumCamLoadDeviceType> s_dbLUT = new Dictionary<string, EnumCamLoadDeviceType>()
         {
-            { "P65+", EnumCamLoadDeviceType.DBLoad_P },
-            { "P40+", EnumCamLoadDeviceType.DBLoad_P },
-            { "M18", EnumCamLoadDeviceType.DBLoad_P },
-            { "M22", EnumCamLoadDeviceType.DBLoad_P },
-            { "M31", EnumCamLoadDeviceType.DBLoad_P },
-            { "P20+", EnumCamLoadDeviceType.DBLoad_P },
-            { "P21+", EnumCamLoadDeviceType.DBLoad_P },
-            { "P25+", EnumCamLoadDeviceType.DBLoad_P },
-            { "P30+", EnumCamLoadDeviceType.DBLoad_P },
-            { "P45+", EnumCamLoadDeviceType.DBLoad_P },
-            { "P45+ BW", EnumCamLoadDeviceType.DBLoad_P },
-            { "ACHROMATIC", EnumCamLoadDeviceType.DBLoad_P },
-            { "P21", EnumCamLoadDeviceType.DBLoad_P },
-            { "P30", EnumCamLoadDeviceType.DBLoad_P },
-            { "P45", EnumCamLoadDeviceType.DBLoad_P },
-            { "H5", EnumCamLoadDeviceType.DBLoad_H },
-            { "H10", EnumCamLoadDeviceType.DBLoad_H },
-            { "H101", EnumCamLoadDeviceType.DBLoad_H },
-            { "H20", EnumCamLoadDeviceType.DBLoad_H },
-            { "H25", EnumCamLoadDeviceType.DBLoad_H },
-            { "P20", EnumCamLoadDeviceType.DBLoad_H },
-            { "P25", EnumCamLoadDeviceType.DBLoad_H }
+            { "P65+", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P40+", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "M18", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "M22", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "M31", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P20+", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P21+", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P25+", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P30+", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P45+", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P45+ BW", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "ACHROMATIC", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P21", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P30", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "P45", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_PBACK },
+            { "H5", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_LEGACY },
+            { "H10", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_LEGACY },
+            { "H101", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_LEGACY },
+            { "H20", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_LEGACY },
+            { "H25", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_LEGACY },
+            { "P20", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_LEGACY },
+            { "P25", EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_LEGACY }
         };
 
         private static EnumCamLoadDeviceType ConvertDeviceType(string dbloadModelName)
         {
-            EnumCamLoadDeviceType deviceType = EnumCamLoadDeviceType.NONE;
+            EnumCamLoadDeviceType deviceType = EnumCamLoadDeviceType.CAMLOAD_DEVICE_TYPE_NONE;
 
             if (String.IsNullOrEmpty(dbloadModelName))
                 return deviceType;
@@ -109,13 +109,13 @@ namespace GARTARO.FirmwareUpdater.DBLoad
             // General Check for IQ models -> all others are returning IQ ***
             if (dbModel.StartsWith("IQ"))
             {
-                return EnumCamLoadDeviceType.PILOT_IQ;
+                return EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_IQBACK;
             }
 
             // General Check for Credo models -> All others are returning Credo ***
             if (dbModel.StartsWith("CREDO"))
             {
-                return EnumCamLoadDeviceType.PILOT_CREDO;
+                return EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_CREDO;
             }
 
             return deviceType;
@@ -174,7 +174,7 @@ namespace GARTARO.FirmwareUpdater.DBLoad
             }
         }
 
-        private readonly EnumCamLoadDeviceType m_deviceType = EnumCamLoadDeviceType.DBLoad;
+        private readonly EnumCamLoadDeviceType m_deviceType = EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_GENERIC;
 
         // Initialize device item structure using DBLoad
         public DBLoadDeviceItem(DBLoadResult r)
@@ -536,8 +536,8 @@ namespace GARTARO.FirmwareUpdater.DBLoad
             get { 
                 switch(m_deviceType)
                 {
-                    case  EnumCamLoadDeviceType.PILOT_CREDO:
-                    case EnumCamLoadDeviceType.PILOT_IQ:
+                    case  EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_CREDO:
+                    case EnumCamLoadDeviceType.CAMLOAD_MODEL_TYPE_DB_IQBACK:
                         return "Detach the Digital Back from the camera before updating";
                     default:
                         return "Remove CF Card before updating";

@@ -5,7 +5,6 @@ using System.Windows.Threading;
 using System.Management;
 using System.Threading;
 using GARTARO.FirmwareUpdater.DBLoad.OldFWUpdaterCode;
-using GARTARO.FirmwareUpdater.Firmware;
 using System.Diagnostics;
 
 

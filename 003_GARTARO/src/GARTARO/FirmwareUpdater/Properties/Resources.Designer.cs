@@ -20,7 +20,7 @@ namespace GARTARO.FirmwareUpdater.Properties {
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "2.0.0.0")]
     [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
     [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
-    internal class Resources {
+    public class Resources {
         
         private static global::System.Resources.ResourceManager resourceMan;
         
@@ -34,10 +34,10 @@ namespace GARTARO.FirmwareUpdater.Properties {
         ///   Returns the cached ResourceManager instance used by this class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Resources.ResourceManager ResourceManager {
+        public static global::System.Resources.ResourceManager ResourceManager {
             get {
                 if (object.ReferenceEquals(resourceMan, null)) {
-                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("P1.FirmwareUpdater.Properties.Resources", typeof(Resources).Assembly);
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("GARTARO.FirmwareUpdater.Properties.Resources", typeof(Resources).Assembly);
                     resourceMan = temp;
                 }
                 return resourceMan;
@@ -49,12 +49,342 @@ namespace GARTARO.FirmwareUpdater.Properties {
         ///   resource lookups using this strongly typed resource class.
         /// </summary>
         [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
-        internal static global::System.Globalization.CultureInfo Culture {
+        public static global::System.Globalization.CultureInfo Culture {
             get {
                 return resourceCulture;
             }
             set {
                 resourceCulture = value;
+            }
+        }
+        
+        public static string CAM_LOAD_LOG_FILE_NAME {
+            get {
+                return ResourceManager.GetString("CAM_LOAD_LOG_FILE_NAME", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap COMPONENT_STATE_DOWNGRADE {
+            get {
+                object obj = ResourceManager.GetObject("COMPONENT_STATE_DOWNGRADE", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap COMPONENT_STATE_EQUALTO {
+            get {
+                object obj = ResourceManager.GetObject("COMPONENT_STATE_EQUALTO", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap COMPONENT_STATE_INSTALLING {
+            get {
+                object obj = ResourceManager.GetObject("COMPONENT_STATE_INSTALLING", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap COMPONENT_STATE_UPGRADE {
+            get {
+                object obj = ResourceManager.GetObject("COMPONENT_STATE_UPGRADE", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        public static string CONTACT_SUPPORT_ADDRESS {
+            get {
+                return ResourceManager.GetString("CONTACT_SUPPORT_ADDRESS", resourceCulture);
+            }
+        }
+        
+        public static string COULD_NOT_GATHER_CRASH_INFO {
+            get {
+                return ResourceManager.GetString("COULD_NOT_GATHER_CRASH_INFO", resourceCulture);
+            }
+        }
+        
+        public static string CRASH_REPORT_CONFIDENTIALITY {
+            get {
+                return ResourceManager.GetString("CRASH_REPORT_CONFIDENTIALITY", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap CRASH_REPORTER_SPINNER {
+            get {
+                object obj = ResourceManager.GetObject("CRASH_REPORTER_SPINNER", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_645DF {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_645DF", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_CAMERA_HOUSE_GENERIC {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_CAMERA_HOUSE_GENERIC", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_CREDOBACK {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_CREDOBACK", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_DB_GENERIC {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_DB_GENERIC", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_IQBACK {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_IQBACK", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_iX {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_iX", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_LEGACY_BACK {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_LEGACY_BACK", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_LENS_GENERIC {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_LENS_GENERIC", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_PBACK {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_PBACK", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_UNKNOWN {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_UNKNOWN", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_VGRIP_AIR {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_VGRIP_AIR", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap DEVICEICON_VGRIP_AIR_EXTERNAL {
+            get {
+                object obj = ResourceManager.GetObject("DEVICEICON_VGRIP_AIR_EXTERNAL", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        public static string ERROR_MISSING_DOTNET_3 {
+            get {
+                return ResourceManager.GetString("ERROR_MISSING_DOTNET_3", resourceCulture);
+            }
+        }
+        
+        public static string ERROR_MISSING_FILES_REINSTALL {
+            get {
+                return ResourceManager.GetString("ERROR_MISSING_FILES_REINSTALL", resourceCulture);
+            }
+        }
+        
+        public static string FATAL_ERROR {
+            get {
+                return ResourceManager.GetString("FATAL_ERROR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap FIRMWARE_ALERT_MESSAGE {
+            get {
+                object obj = ResourceManager.GetObject("FIRMWARE_ALERT_MESSAGE", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap FIRMWARE_DOWNLOAD_REQUIRED {
+            get {
+                object obj = ResourceManager.GetObject("FIRMWARE_DOWNLOAD_REQUIRED", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap FIRMWARE_LOCAL {
+            get {
+                object obj = ResourceManager.GetObject("FIRMWARE_LOCAL", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon similar to (Icon).
+        /// </summary>
+        public static System.Drawing.Icon FWRIcon {
+            get {
+                object obj = ResourceManager.GetObject("FWRIcon", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        public static string GATHERING_CRASH_INFO {
+            get {
+                return ResourceManager.GetString("GATHERING_CRASH_INFO", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Icon similar to (Icon).
+        /// </summary>
+        public static System.Drawing.Icon IconApplicationOrange {
+            get {
+                object obj = ResourceManager.GetObject("IconApplicationOrange", resourceCulture);
+                return ((System.Drawing.Icon)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap IXDEVIK_LOGO {
+            get {
+                object obj = ResourceManager.GetObject("IXDEVIK_LOGO", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized resource of type System.Drawing.Bitmap.
+        /// </summary>
+        public static System.Drawing.Bitmap REFRESH_ICON {
+            get {
+                object obj = ResourceManager.GetObject("REFRESH_ICON", resourceCulture);
+                return ((System.Drawing.Bitmap)(obj));
+            }
+        }
+        
+        public static string SERVER_CONFIG_FILE_NAME {
+            get {
+                return ResourceManager.GetString("SERVER_CONFIG_FILE_NAME", resourceCulture);
+            }
+        }
+        
+        public static string SUBMITTING_CRASH_REPORT {
+            get {
+                return ResourceManager.GetString("SUBMITTING_CRASH_REPORT", resourceCulture);
+            }
+        }
+        
+        public static string UNKNOWN_ERROR_OCCURED {
+            get {
+                return ResourceManager.GetString("UNKNOWN_ERROR_OCCURED", resourceCulture);
+            }
+        }
+        
+        public static string UNKNOWN_ERROR_OCCURED_2 {
+            get {
+                return ResourceManager.GetString("UNKNOWN_ERROR_OCCURED_2", resourceCulture);
+            }
+        }
+        
+        public static string UPDATE_LIST_FILE_NAME {
+            get {
+                return ResourceManager.GetString("UPDATE_LIST_FILE_NAME", resourceCulture);
+            }
+        }
+        
+        public static string UPDATE_SERVER_ADDRESS {
+            get {
+                return ResourceManager.GetString("UPDATE_SERVER_ADDRESS", resourceCulture);
+            }
+        }
+        
+        public static string UPDATE_SERVER_NAME {
+            get {
+                return ResourceManager.GetString("UPDATE_SERVER_NAME", resourceCulture);
             }
         }
     }

@@ -24,5 +24,15 @@ namespace GARTARO.FirmwareUpdater.Properties
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://feedback.example/LogCrash.ashx")]
+        public string CrashReportUrl
+        {
+            get
+            {
+                return ((string)(this["CrashReportUrl"]));
+            }
+        }
     }
 }

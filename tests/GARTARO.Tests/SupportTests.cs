@@ -1,0 +1,177 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using GARTARO.FirmwareUpdater;
+using GARTARO.FirmwareUpdater.Components;
+using GARTARO.FirmwareUpdater.CrashHandlers;
+using Xunit;
+
+namespace GARTARO.Tests
+{
+	/// <summary>
+	/// The program's own support jobs: the crash report dialog with the feedback-server stand-in,
+	/// the console window, and saving a dropped config.
+	/// </summary>
+	public class SupportTests : IDisposable
+	{
+		private readonly string m_folder = Path.Combine(Path.GetTempPath(), "support-" + Guid.NewGuid().ToString("N"));
+		private Process m_feedbackServer;
+
+		public SupportTests()
+		{
+			Directory.CreateDirectory(m_folder);
+		}
+
+		public void Dispose()
+		{
+			if (m_feedbackServer != null)
+			{
+				m_feedbackServer.Kill();
+				m_feedbackServer.WaitForExit();
+			}
+			Program.Shutdown();
+		}
+
+		private static object Field(object target, string name)
+		{
+			return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(target);
+		}
+
+		private static void Click(object target, string handler)
+		{
+			target.GetType().GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { null, EventArgs.Empty });
+		}
+
+		private static void PumpUntil(Func<bool> condition)
+		{
+			DateTime fEnd = DateTime.Now.AddSeconds(20);
+			while (!condition() && DateTime.Now < fEnd)
+			{
+				Application.DoEvents();
+				Thread.Sleep(20);
+			}
+			Assert.True(condition());
+		}
+
+		private CrashReportDialog ShowCrashDialog()
+		{
+			CrashReportDialog fDialog = new CrashReportDialog(new InvalidOperationException("Outer failure", new IOException("Inner cause")));
+			fDialog.Show();
+			PumpUntil(() => ((Button)Field(fDialog, "buttonSubmit")).Enabled);
+			return fDialog;
+		}
+
+		private string StartFeedbackServer([CallerFilePath] string source = null)
+		{
+			TcpListener fListener = new TcpListener(IPAddress.Loopback, 0);
+			fListener.Start();
+			int fPort = ((IPEndPoint)fListener.LocalEndpoint).Port;
+			fListener.Stop();
+			string fScript = Path.Combine(Path.GetDirectoryName(source), "..", "..", "stubs", "FeedbackServer", "feedback_server.py");
+			m_feedbackServer = Process.Start(new ProcessStartInfo("python3", "\"" + fScript + "\" " + fPort + " \"" + Path.Combine(m_folder, "reports") + "\"") { UseShellExecute = false });
+			string fUrl = "http://127.0.0.1:" + fPort + "/";
+			SpinWait.SpinUntil(() => { try { using (new TcpClient("127.0.0.1", fPort)) return true; } catch (SocketException) { return false; } }, 10000);
+			return fUrl;
+		}
+
+		[Fact]
+		public void CrashDialogGathersSystemInfoAndViewReportWritesTheXmlReport()
+		{
+			using (CrashReportDialog fDialog = ShowCrashDialog())
+			{
+				((TextBox)Field(fDialog, "textBoxDescription")).Text = "Clicked update";
+				Click(fDialog, "buttonViewReport_Click");
+			}
+			XElement fReport = XElement.Load(Path.Combine(Path.GetTempPath(), "FirmwareUpdaterCrash.xml"));
+			XElement fException = fReport.Element("exception");
+			Assert.Equal("System.InvalidOperationException", (string)fException.Attribute("type"));
+			Assert.Equal("Inner cause", (string)fException.Element("exception").Element("message"));
+			Assert.Equal("Clicked update", (string)fReport.Element("user").Element("description"));
+			Assert.Contains("OPERATING SYSTEM", ((string)fReport.Element("system")).ToUpperInvariant());
+		}
+
+		[Fact]
+		public void SubmitPostsTheReportToTheFeedbackServerAndAFailureIsShown()
+		{
+			string fUrl = StartFeedbackServer();
+			FirmwareUpdater.Properties.Settings.Default["CrashReportUrl"] = fUrl + "fail";
+			try
+			{
+				using (CrashReportDialog fDialog = ShowCrashDialog())
+				{
+					Click(fDialog, "buttonSubmit_Click");
+					PumpUntil(() => ((Button)Field(fDialog, "buttonSubmit")).Enabled);
+					Assert.Contains("500", ((Label)Field(fDialog, "labelInfo")).Text);
+
+					FirmwareUpdater.Properties.Settings.Default["CrashReportUrl"] = fUrl + "LogCrash.ashx";
+					Click(fDialog, "buttonSubmit_Click");
+					PumpUntil(() => fDialog.IsDisposed);
+				}
+			}
+			finally
+			{
+				FirmwareUpdater.Properties.Settings.Default.Reload();
+			}
+			string[] fReports = Directory.GetFiles(Path.Combine(m_folder, "reports"));
+			Assert.Single(fReports);
+			Assert.Equal("Outer failure", (string)XElement.Load(fReports[0]).Element("exception").Element("message"));
+		}
+
+		[Fact]
+		public void ConsoleWindowShowsTheLogLines()
+		{
+			Program.Initialize(Path.Combine(m_folder, "app"));
+			Program.Log.LogLine("A line for the console");
+			SpinWait.SpinUntil(() => Array.Exists(Program.Log.ConsoleContent, l => l.EndsWith("A line for the console")), 5000);
+			// Mono's Dispatcher cannot post the log's change notification, so the window is
+			// closed again before anything else is logged.
+			using (ConsoleWindow fConsole = new ConsoleWindow())
+			{
+				fConsole.Show();
+				TextBox fContent = (TextBox)Field(fConsole, "m_textBoxContent");
+				PumpUntil(() => fContent.Text.Contains("A line for the console"));
+			}
+		}
+
+		[Fact]
+		public void DroppedConfigIsSavedAndReadAtTheNextStart()
+		{
+			string fApp = Path.Combine(m_folder, "app");
+			string fDropped = Path.Combine(m_folder, "dropped.cfg");
+			File.WriteAllText(fDropped, "<config><server_list selected='Local'><server name='Local'>http://127.0.0.1:1/</server></server_list></config>");
+			Program.Initialize(fApp);
+			Assert.True(Program.SaveConfig(fDropped));
+			Assert.False(Program.SaveConfig(Path.Combine(m_folder, "missing.cfg")));
+			Program.Shutdown();
+
+			Program.Initialize(fApp);
+			Assert.Equal("Local", Program.Config.SelectedServerName);
+		}
+
+		[Fact]
+		public void DebugFeaturesAreOnOnlyWithTheMarkerFileInTheWorkingFolder()
+		{
+			string fMarker = Path.Combine(Environment.CurrentDirectory, "turnDebugLogsOn");
+			Program.Initialize(Path.Combine(m_folder, "app"));
+			Assert.False(Program.EnableDebugFeatures);
+			Program.Shutdown();
+			File.WriteAllText(fMarker, "");
+			try
+			{
+				Program.Initialize(Path.Combine(m_folder, "app"));
+				Assert.True(Program.EnableDebugFeatures);
+			}
+			finally
+			{
+				File.Delete(fMarker);
+			}
+		}
+	}
+}
