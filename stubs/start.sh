@@ -2,7 +2,8 @@
 # Starts the FirmwareUpdater here with its stand-ins: the update-server stand-in on
 # 127.0.0.1:8765 (stubs/UpdateServer/serve.sh), the crash-report feedback server on 127.0.0.1:8766,
 # the config that selects the update server in the application folder, the CamLoad description
-# (CamLoadDevices.xml) and DBLoad.exe with its state file (DBLoadState.xml) beside the program.
+# (CamLoadDevices.xml) and DBLoad.exe beside the program. No digital back is connected: under Mono a
+# back's arrival is posted through Dispatcher.BeginInvoke, which Mono lacks.
 # Build first (dotnet build GARTARO.slnx). The servers stop when the program ends.
 root="$(cd "$(dirname "$0")/.." && pwd)"
 out="$root/003_GARTARO/bin/Debug/net48"
@@ -11,7 +12,7 @@ app=/usr/share/IxdeVik/FirmwareUpdater   # Mono's CommonApplicationData + the pr
 
 mkdir -p "$app"
 cp "$root/stubs/UpdateServer/FirmwareUpdater.cfg" "$app/"
-[ -f "$out/DBLoadState.xml" ] || cp "$root/stubs/DBLoad/DBLoadState.xml" "$out/"
+rm -f "$out/DBLoadState.xml"
 sed -i 's#https://feedback.example/LogCrash.ashx#http://127.0.0.1:8766/LogCrash.ashx#' "$out/GARTARO.FirmwareUpdater.exe.config"
 
 sh "$root/stubs/UpdateServer/serve.sh" 8765 >/tmp/update-server.log 2>&1 &
