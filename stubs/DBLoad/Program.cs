@@ -47,7 +47,7 @@ namespace DBLoad
             s_statePath = Environment.GetEnvironmentVariable("DBLOAD_STATE");
             if (string.IsNullOrEmpty(s_statePath))
                 s_statePath = Path.Combine(Environment.CurrentDirectory, "DBLoadState.xml");
-            s_state = File.Exists(s_statePath) ? XDocument.Load(s_statePath) : null;
+            s_state = LoadState();
             XElement back = s_state == null ? null : s_state.Root.Element("Back");
             if (back == null)
             {
@@ -80,6 +80,28 @@ namespace DBLoad
             catch (Exception x) when (x is IOException || x is UnauthorizedAccessException || x is InvalidDataException)
             {
                 return Fail("Cannot access file");
+            }
+        }
+
+        /// <summary>
+        /// A state file being written or removed by someone else is read again a moment later.
+        /// </summary>
+        static XDocument LoadState()
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    return File.Exists(s_statePath) ? XDocument.Load(s_statePath) : null;
+                }
+                catch (FileNotFoundException)
+                {
+                    return null;
+                }
+                catch (Exception x) when ((x is IOException || x is System.Xml.XmlException) && attempt < 10)
+                {
+                    Thread.Sleep(50);
+                }
             }
         }
 

@@ -1,0 +1,158 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using GARTARO.CamLoad;
+using GARTARO.CamLoad.Enums;
+using GARTARO.FirmwareUpdater;
+using GARTARO.FirmwareUpdater.CrashHandlers;
+using GARTARO.FirmwareUpdater.Properties;
+using Xunit;
+
+namespace GARTARO.Tests
+{
+	/// <summary>
+	/// Resources and the dialogs that run under Mono: forms are constructed, never shown, and the
+	/// methods their buttons call are called directly. Camera jobs start as Main does, with a
+	/// description in a temp folder that CAMLOAD_DEVICES points at.
+	/// </summary>
+	[Collection("CamLoad")]
+	public class UiTests : IDisposable
+	{
+		private const string Devices = @"<CamLoadDevices>
+  <Device id='4' name='iX Camera' manufacturer='Example' type='CAMLOAD_DEVICE_TYPE_INDUSTRIAL_CAMERA'>
+    <Model name='iX' type='CAMLOAD_MODEL_TYPE_CAMBODY_iX' modelId='150' serial='IX000123' programming='true'>
+      <Component name='Main' version='1.2.0' />
+      <Component name='FPGA' version='1.0.0' />
+      <Service name='Shutter' type='iX_DEVICE_SERVICE_FP_SHUTTER' />
+    </Model>
+  </Device>
+</CamLoadDevices>";
+
+		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "ui-" + Guid.NewGuid().ToString("N"));
+		private readonly string m_oldDevices = Environment.GetEnvironmentVariable("CAMLOAD_DEVICES");
+		private readonly string m_oldState = Environment.GetEnvironmentVariable("DBLOAD_STATE");
+		private bool m_started;
+
+		public UiTests()
+		{
+			Directory.CreateDirectory(m_dir);
+		}
+
+		public void Dispose()
+		{
+			if (m_started)
+			{
+				Program.Shutdown();
+			}
+			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", m_oldDevices);
+			Environment.SetEnvironmentVariable("DBLOAD_STATE", m_oldState);
+			Directory.Delete(m_dir, true);
+		}
+
+		private string Write(string name, string text)
+		{
+			string path = Path.Combine(m_dir, name);
+			File.WriteAllText(path, text);
+			return path;
+		}
+
+		/// <summary>
+		/// Starts as Main does, with one camera and no digital back, and returns the camera's item.
+		/// </summary>
+		private CamLoadDeviceItem StartWithCamera()
+		{
+			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", Write("devices.xml", Devices));
+			Environment.SetEnvironmentVariable("DBLOAD_STATE", Path.Combine(m_dir, "no-back.xml"));
+			Program.Initialize(m_dir);
+			m_started = true;
+			return Program.DevicesList.Devices.OfType<CamLoadDeviceItem>().Single();
+		}
+
+		/// <summary>
+		/// The dialog gets the service the way MainWindow.UpdateMaintenanceMenu finds it.
+		/// </summary>
+		private ShutterParamsDialog OpenShutterDialog(string file)
+		{
+			ICamLoadService service = StartWithCamera().Services().Single(s => s.Type == EnumDeviceServiceType.iX_DEVICE_SERVICE_FP_SHUTTER);
+			return new ShutterParamsDialog(service, file);
+		}
+
+		[Fact]
+		public void ResourcesAndFormLayoutsLoad()
+		{
+			Assert.Equal(new Size(16, 16), Resources.DEVICEICON_iX.Size);
+			Assert.Equal(new Size(16, 16), Resources.FWRIcon.Size);
+			Assert.Equal("update_list.xml", Resources.UPDATE_LIST_FILE_NAME);
+			// MainWindow needs WPF, so its icon is read without constructing it.
+			Assert.IsType<Icon>(new ComponentResourceManager(typeof(MainWindow)).GetObject("$this.Icon"));
+
+			using (CrashReportDialog dialog = new CrashReportDialog(new Exception("test")))
+			{
+				Assert.Equal("Firmware Updater - Crash Report", dialog.Text);
+				Assert.Equal(new Size(460, 389), dialog.ClientSize);
+			}
+		}
+
+		[Fact]
+		public void AboutBoxShowsProductNameAndVersion()
+		{
+			using (AboutBox about = new AboutBox())
+			{
+				Assert.Equal("Northwind Firmware Updater", about.m_labelProductName.Text);
+				Assert.Equal("Version " + typeof(AboutBox).Assembly.GetName().Version, about.m_labelVersion.Text);
+			}
+		}
+
+		[Fact]
+		public void ShutterDialogShowsTheFilesSerialAndUploadsIt()
+		{
+			string file = Write("shutter.txt", "SERIAL=IX000123\nDELAY=12\n");
+			using (ShutterParamsDialog dialog = OpenShutterDialog(file))
+			{
+				Assert.Equal("IX000123", dialog.m_labelSerialNumber.Text);
+				Assert.True(dialog.m_buttonUpload.Enabled);
+
+				dialog.Upload();
+
+				Assert.Equal("Shutter parameters uploaded.", dialog.m_labelStatus.Text);
+				Assert.Contains("DELAY=12", File.ReadAllText(Path.Combine(m_dir, "devices.xml")));
+			}
+		}
+
+		[Fact]
+		public void ShutterDialogReportsAMissingFile()
+		{
+			using (ShutterParamsDialog dialog = OpenShutterDialog(Path.Combine(m_dir, "missing.txt")))
+			{
+				Assert.StartsWith("Cannot read missing.txt:", dialog.m_labelStatus.Text);
+				Assert.Equal("", dialog.m_labelSerialNumber.Text);
+				Assert.False(dialog.m_buttonUpload.Enabled);
+			}
+		}
+
+		[Fact]
+		public void DroppedBinaryIsUploadedToTheChosenComponent()
+		{
+			CamLoadDeviceItem item = StartWithCamera();
+			string binary = Write("main.bin", "VERSION=1.3.0\n");
+			using (BinaryFirmwareTypeSelection dialog = new BinaryFirmwareTypeSelection(item, binary))
+			{
+				Assert.Equal(new[] { "Main", "FPGA" }, dialog.m_listBoxComponents.Items.Cast<string>());
+				dialog.m_listBoxComponents.SelectedItem = "Main";
+
+				dialog.StartUpload();
+
+				Assert.Equal(DialogResult.OK, dialog.DialogResult);
+			}
+			for (int i = 0; i < 100 && item.IsUpdateInProgress; i++)
+			{
+				Thread.Sleep(50);
+			}
+			Assert.Equal("1.3.0", item.FirmwareComponents.Single(c => c.ComponentName == "Main").ComponentVersion);
+		}
+	}
+}
