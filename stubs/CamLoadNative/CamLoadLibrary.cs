@@ -300,7 +300,7 @@ namespace CamLoadNative
 			m_jobs.Add(() => RunUpdate(file, deviceId, modelIndex, component));
 		}
 
-		/// <summary>Events in order: started, progress, status, success or failure, [reconnect,] stopped.</summary>
+		/// <summary>Events in order: started, progress, status, success or failure, [model data changed, reconnect,] stopped.</summary>
 		private void RunUpdate(string file, uint deviceId, uint modelIndex, string component)
 		{
 			string target = component ?? "Firmware package";
@@ -342,6 +342,11 @@ namespace CamLoadNative
 				message = target + " update failed: " + ex.Message;
 			}
 			Fire(ok ? Success : Failure, deviceId, modelIndex, message);
+			if (ok && component == null)
+			{
+				// The package version is model data, so the model reports it changed.
+				Fire(ModelDataChanged, deviceId, modelIndex, null);
+			}
 			if (reconnect)
 			{
 				Fire(ReconnectNeeded, deviceId, modelIndex, "Reconnect the device");
