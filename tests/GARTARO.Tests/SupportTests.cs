@@ -173,5 +173,44 @@ namespace GARTARO.Tests
 				File.Delete(fMarker);
 			}
 		}
+
+		/// <summary>
+		/// Answers the fatal-error message box and returns its caption and text (Mono's message box
+		/// keeps its text in the field msgbox_text).
+		/// </summary>
+		private static string[] MissingFileMessage(string fileName)
+		{
+			string[] fShown = null;
+			System.Windows.Forms.Timer fTimer = new System.Windows.Forms.Timer();
+			fTimer.Interval = 100;
+			fTimer.Tick += (s, e) =>
+			{
+				foreach (Form fForm in Application.OpenForms)
+				{
+					FieldInfo fText = fForm.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance);
+					if (fText != null)
+					{
+						fShown = new string[] { fForm.Text, (string)fText.GetValue(fForm) };
+						fTimer.Stop();
+						fForm.Close();
+						return;
+					}
+				}
+			};
+			fTimer.Start();
+			typeof(ExceptionHandler).GetMethod("HandleMissingFile", BindingFlags.NonPublic | BindingFlags.Static)
+				.Invoke(null, new object[] { new FileNotFoundException("Could not load " + fileName, fileName) });
+			fTimer.Dispose();
+			return fShown;
+		}
+
+		[Fact]
+		public void MissingFileGetsTheShortMessageWithItsAdvice()
+		{
+			string[] fShown = MissingFileMessage("Ionic.Zip, Version=1.16.0.0");
+			Assert.Equal(FirmwareUpdater.Properties.Resources.FATAL_ERROR, fShown[0]);
+			Assert.Equal("Could not load Ionic.Zip, Version=1.16.0.0\n\n" + FirmwareUpdater.Properties.Resources.ERROR_MISSING_FILES_REINSTALL, fShown[1]);
+			Assert.EndsWith(FirmwareUpdater.Properties.Resources.ERROR_MISSING_DOTNET_3, MissingFileMessage("WindowsBase, Version=3.0.0.0")[1]);
+		}
 	}
 }
