@@ -22,5 +22,5 @@ feedback_server=$!
 trap 'kill $update_server $feedback_server 2>/dev/null' EXIT
 sleep 1
 
-cd "$out" && MONO_IOMAP=all xvfb-run -a mono GARTARO.FirmwareUpdater.exe
+cd "$out" && xvfb-run -a mono GARTARO.FirmwareUpdater.exe
 echo "log: $app/FirmwareUpdater.log"
