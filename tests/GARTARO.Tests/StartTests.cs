@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Threading;
 using GARTARO.CamLoad.Enums;
 using GARTARO.FirmwareUpdater;
 using GARTARO.FirmwareUpdater.Interfaces;
@@ -131,7 +132,14 @@ namespace GARTARO.Tests
 
 			File.WriteAllText(m_devices, TwoCameras.Substring(0, TwoCameras.IndexOf("  <Device id='32'")) + "</CamLoadDevices>");
 
-			Assert.True(SpinWait.SpinUntil(() => Program.DevicesList.Devices.Count == 1, 5000));
+			// The devices list posts the CamLoad events to the dispatcher of its own thread.
+			Assert.True(SpinWait.SpinUntil(() =>
+			{
+				DispatcherFrame frame = new DispatcherFrame();
+				Dispatcher.CurrentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() => frame.Continue = false));
+				Dispatcher.PushFrame(frame);
+				return Program.DevicesList.Devices.Count == 1;
+			}, 5000));
 			Assert.Same(items[0], Program.DevicesList.Devices[0]);
 			Assert.True(items[1].IsDisposed);
 		}

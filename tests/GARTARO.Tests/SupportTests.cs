@@ -37,6 +37,13 @@ namespace GARTARO.Tests
 				m_feedbackServer.WaitForExit();
 			}
 			Program.Shutdown();
+			try
+			{
+				Directory.Delete(m_folder, true);
+			}
+			catch (IOException)
+			{
+			}
 		}
 
 		private static object Field(object target, string name)

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Windows.Threading;
 using GARTARO.CamLoad;
 using GARTARO.FirmwareUpdater.DBLoad;
 using GARTARO.FirmwareUpdater.Interfaces;
@@ -11,7 +12,8 @@ namespace GARTARO.FirmwareUpdater
     /// <summary>
     /// The connected devices: one CamLoadDeviceItem per model of each device that CamLoad
     /// reports, and the digital back that DBLoadDeviceListener reports. Devices is changed on
-    /// the thread that raises the CamLoad or listener event.
+    /// the thread that created the list: the CamLoad events, raised on the library's thread,
+    /// are posted to its dispatcher, as DBLoadDeviceListener posts its own.
     /// </summary>
     internal class DevicesList : IDisposable
     {
@@ -19,6 +21,7 @@ namespace GARTARO.FirmwareUpdater
         private readonly ICamLoad m_camLoad;
         private readonly DBLoadDeviceListener m_dbLoadListener;
         private DBLoadDeviceItem m_connectedBack;
+        private readonly Dispatcher m_dispatcher = Dispatcher.CurrentDispatcher;
 
         public DevicesList(string camLoadLogFileName)
         {
@@ -62,18 +65,28 @@ namespace GARTARO.FirmwareUpdater
 
         private void CamLoadDeviceAdded(object sender, CamLoadDeviceListChangedEventArgs args)
         {
+            m_dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => AddDevice(args.DeviceID)));
+        }
+
+        private void AddDevice(uint deviceId)
+        {
             try
             {
-                AddDevice(m_camLoad.GetDevice(args.DeviceID));
+                AddDevice(m_camLoad.GetDevice(deviceId));
             }
             catch (CamLoadException ex)
             {
-                Program.Log.LogLine("Failed to read connected device " + args.DeviceID, LogMsgType.LogMsgError);
+                Program.Log.LogLine("Failed to read connected device " + deviceId, LogMsgType.LogMsgError);
                 Program.Log.LogLine(ex);
             }
         }
 
         private void CamLoadDeviceRemoved(object sender, CamLoadDeviceListChangedEventArgs args)
+        {
+            m_dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => RemoveDevice(args.DeviceID)));
+        }
+
+        private void RemoveDevice(uint deviceId)
         {
             lock (m_devices)
             {
@@ -81,7 +94,7 @@ namespace GARTARO.FirmwareUpdater
                 {
                     // A CamLoad item equals the id of its device, so every model of it goes.
                     IDeviceItem item = m_devices[index];
-                    if (item.Equals((object)args.DeviceID))
+                    if (item.Equals((object)deviceId))
                     {
                         Program.Log.LogLine("Device disconnected: " + item.ModelName);
                         item.Dispose();
