@@ -81,6 +81,10 @@ namespace GARTARO.Tests
 		/// </summary>
 		private void Start()
 		{
+			// A firmware library of an earlier start deletes the shared temp folder when it is finalized,
+			// so earlier ones are finalized before this start extracts anything there.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			Program.Initialize(Path.Combine(m_dir, "app"));
 			Program.Shutdown();
 		}

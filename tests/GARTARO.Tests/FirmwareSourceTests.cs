@@ -57,6 +57,10 @@ namespace GARTARO.Tests
 			File.WriteAllText(Path.Combine(Folder, "devices.xml"), Devices);
 			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", Path.Combine(Folder, "devices.xml"));
 			Environment.SetEnvironmentVariable("DBLOAD_STATE", Path.Combine(Folder, "no-back.xml"));
+			// A firmware library of an earlier start deletes the shared temp folder when it is finalized,
+			// so earlier ones are finalized before this start extracts anything there.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			Program.Initialize(app);
 			SpinWait.SpinUntil(() => Program.DevicesList.Devices.Count == 4, 5000);
 		}
