@@ -31,15 +31,12 @@ namespace GARTARO.Tests
   </Device>
 </CamLoadDevices>";
 
-		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "camload-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_oldDevices = Environment.GetEnvironmentVariable("CAMLOAD_DEVICES");
+		private readonly StandIns m_standIns = new StandIns(Devices);
 		private readonly List<CamLoadEventArgs> m_events = new List<CamLoadEventArgs>();
 		private readonly GARTARO.CamLoad.CamLoad m_camLoad;
 
 		public CamLoadTests()
 		{
-			Directory.CreateDirectory(m_dir);
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", Write("devices.xml", Devices));
 			m_camLoad = new GARTARO.CamLoad.CamLoad();
 			m_camLoad.UpdateStarted += Record;
 			m_camLoad.UpdateProgressChanged += Record;
@@ -62,8 +59,7 @@ namespace GARTARO.Tests
 		public void Dispose()
 		{
 			m_camLoad.Dispose();
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", m_oldDevices);
-			Directory.Delete(m_dir, true);
+			m_standIns.Dispose();
 		}
 
 		private void Record(object sender, CamLoadEventArgs args)
@@ -72,13 +68,6 @@ namespace GARTARO.Tests
 			{
 				m_events.Add(args);
 			}
-		}
-
-		private string Write(string name, string text)
-		{
-			string path = Path.Combine(m_dir, name);
-			File.WriteAllText(path, text);
-			return path;
 		}
 
 		/// <summary>The events so far, once one of the given type has arrived.</summary>
@@ -113,7 +102,7 @@ namespace GARTARO.Tests
 		[Fact]
 		public void ComponentUpdateInstallsTheBinarysVersionWithItsEventsInOrder()
 		{
-			m_camLoad.UpdateFirmware(Write("main.bin", "VERSION=1.3.0"), 7, "iX", "Main");
+			m_camLoad.UpdateFirmware(m_standIns.Write("main.bin", "VERSION=1.3.0"), 7, "iX", "Main");
 
 			List<CamLoadEventArgs> events = WaitFor(EnumCamLoadEventType.CAMLOAD_EVENT_UPDATE_STOPPED);
 			Assert.Equal(new[] { EnumCamLoadEventType.CAMLOAD_EVENT_UPDATE_STARTED, EnumCamLoadEventType.CAMLOAD_EVENT_UPDATE_PROGRESS,
@@ -126,7 +115,7 @@ namespace GARTARO.Tests
 		[Fact]
 		public void PackageUploadInstallsItsVersionsAndAsksForAReconnect()
 		{
-			m_camLoad.UpdateFirmwarePackage(Write("package.bin", "PACKAGE=2.0.0\nMain=1.5.0\nFPGA=2.0.1"), 7, "iX");
+			m_camLoad.UpdateFirmwarePackage(m_standIns.Write("package.bin", "PACKAGE=2.0.0\nMain=1.5.0\nFPGA=2.0.1"), 7, "iX");
 
 			List<CamLoadEventArgs> events = WaitFor(EnumCamLoadEventType.CAMLOAD_EVENT_UPDATE_STOPPED);
 			Assert.Equal(EnumCamLoadEventType.CAMLOAD_EVENT_RECONNECT_NEEDED, events[events.Count - 2].Type);
@@ -137,7 +126,7 @@ namespace GARTARO.Tests
 		[Fact]
 		public void BinaryWithoutAVersionFailsAndLeavesTheComponent()
 		{
-			m_camLoad.UpdateFirmware(Write("empty.bin", "no version here"), 9, 1, 0);
+			m_camLoad.UpdateFirmware(m_standIns.Write("empty.bin", "no version here"), 9, 1, 0);
 
 			List<CamLoadEventArgs> events = WaitFor(EnumCamLoadEventType.CAMLOAD_EVENT_UPDATE_STOPPED);
 			Assert.Contains(events, e => e.Type == EnumCamLoadEventType.CAMLOAD_EVENT_UPDATE_FAILURE && e.DeviceID == 9 && e.ModelIndex == 1);
@@ -174,7 +163,7 @@ namespace GARTARO.Tests
 		public void ShutterServiceReadsTheFilesSerialAndUploadsOnlyToItsCamera()
 		{
 			ICamLoadService service = m_camLoad.GetServicesForDevice(7).Single();
-			string file = Write("shutter.txt", "SERIAL=IX000123\nDELAY=12");
+			string file = m_standIns.Write("shutter.txt", "SERIAL=IX000123\nDELAY=12");
 			StringBuilder serial = new StringBuilder("old");
 			ServiceActionLauncher launcher = service.CreateActionLauncher(EnumDeviceServiceAction.iX_DEVICE_SERVICE_FP_SHUTTER_ACTION_GET_FILE_SERIAL);
 			launcher.AddString(file);
@@ -185,21 +174,21 @@ namespace GARTARO.Tests
 			launcher = service.CreateActionLauncher(EnumDeviceServiceAction.iX_DEVICE_SERVICE_FP_SHUTTER_ACTION_UPLOAD_PARAMS);
 			launcher.AddString(file);
 			launcher.Perform();
-			Assert.Contains("DELAY=12", File.ReadAllText(Path.Combine(m_dir, "devices.xml")));
+			Assert.Contains("DELAY=12", File.ReadAllText(m_standIns.Devices));
 
 			launcher = service.CreateActionLauncher(EnumDeviceServiceAction.iX_DEVICE_SERVICE_FP_SHUTTER_ACTION_UPLOAD_PARAMS);
-			launcher.AddString(Write("other.txt", "SERIAL=IX999999"));
+			launcher.AddString(m_standIns.Write("other.txt", "SERIAL=IX999999"));
 			Assert.Throws<CamLoadException>(() => launcher.Perform());
 		}
 
 		[Fact]
 		public void EditingTheDescriptionUnplugsAndPlugsACamera()
 		{
-			Write("devices.xml", Devices.Substring(0, Devices.IndexOf("  <Device id='9'")) + "</CamLoadDevices>");
+			m_standIns.Write("devices.xml", Devices.Substring(0, Devices.IndexOf("  <Device id='9'")) + "</CamLoadDevices>");
 			Assert.Equal(9u, WaitFor(EnumCamLoadEventType.CAMLOAD_EVENT_DEVICE_DISCONNECTED).Last().DeviceID);
 			Assert.Equal(new uint[] { 7 }, m_camLoad.ConnectedDevicesIds);
 
-			Write("devices.xml", Devices);
+			m_standIns.Write("devices.xml", Devices);
 			Assert.Equal(9u, WaitFor(EnumCamLoadEventType.CAMLOAD_EVENT_DEVICE_CONNECTED).Last().DeviceID);
 			Assert.Equal(2u, m_camLoad.GetModelsCount(9));
 		}

@@ -31,29 +31,11 @@ namespace GARTARO.Tests
   </Back>
 </DBLoadState>";
 
-		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "dbload-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_oldState = Environment.GetEnvironmentVariable("DBLOAD_STATE");
-		private readonly string m_state;
-
-		public DBLoadTests()
-		{
-			Directory.CreateDirectory(m_dir);
-			m_state = Path.Combine(m_dir, "state.xml");
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", m_state);
-		}
+		private readonly StandIns m_standIns = new StandIns("<CamLoadDevices />");
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", m_oldState);
-			try { Directory.Delete(m_dir, true); }
-			catch (IOException) { }
-		}
-
-		private string Write(string name, string text)
-		{
-			string path = Path.Combine(m_dir, name);
-			File.WriteAllText(path, text);
-			return path;
+			m_standIns.Dispose();
 		}
 
 		/// <summary>
@@ -66,12 +48,12 @@ namespace GARTARO.Tests
 			{
 				state.Root.Element("Back").SetAttributeValue(attributes[i], attributes[i + 1]);
 			}
-			state.Save(m_state);
+			state.Save(m_standIns.State);
 		}
 
 		private string BackAttribute(string name)
 		{
-			return (string)XDocument.Load(m_state).Root.Element("Back").Attribute(name);
+			return (string)XDocument.Load(m_standIns.State).Root.Element("Back").Attribute(name);
 		}
 
 		/// <summary>
@@ -81,11 +63,7 @@ namespace GARTARO.Tests
 		/// </summary>
 		private void Start()
 		{
-			// A firmware library of an earlier start deletes the shared temp folder when it is finalized,
-			// so earlier ones are finalized before this start extracts anything there.
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
-			Program.Initialize(Path.Combine(m_dir, "app"));
+			m_standIns.Start(Path.Combine(m_standIns.Folder, "app"));
 			Program.Shutdown();
 		}
 
@@ -111,7 +89,7 @@ namespace GARTARO.Tests
 			Assert.True(result.IsFirmwarePackageSupported);
 			Assert.Equal("3.1", result.FirmwarePackageVersion);
 
-			File.Delete(m_state);
+			File.Delete(m_standIns.State);
 			result = new DBLoadWrapper().GetInfo();
 			Assert.False(result.Success || result.Connected);
 		}
@@ -125,11 +103,11 @@ namespace GARTARO.Tests
 			wrapper.OperationProgressChanged += progress => seen.Add(progress.ToString());
 			wrapper.OperationMessageChanged += message => seen.Add(message);
 
-			Assert.True(wrapper.Upload("MAIN", Write("main.bin", "VERSION=5.10")));
+			Assert.True(wrapper.Upload("MAIN", m_standIns.Write("main.bin", "VERSION=5.10")));
 			Assert.Equal(new[] { "25", "50", "75", "100", "Upload complete" }, seen);
 			Assert.True(wrapper.GetInfo().GetVersion("MAIN") == new DBUpVersion("5.10"));
 
-			DBLoadResult refused = wrapper.Upload("MAIN", Write("bad.bin", "no version here"));
+			DBLoadResult refused = wrapper.Upload("MAIN", m_standIns.Write("bad.bin", "no version here"));
 			Assert.False(refused.Success);
 			Assert.True(refused.Connected);
 			Assert.Equal("No version in binary", refused.ErrorMessage);
@@ -148,7 +126,7 @@ namespace GARTARO.Tests
 			Assert.Equal("P45+ DB012345", back.ModelName + " " + back.SerialNumber);
 			Assert.Same(back, listener.ConnectedDevice);
 
-			File.Delete(m_state);
+			File.Delete(m_standIns.State);
 			Assert.True(WaitFor(() => listener.ConnectedDevice == null));
 		}
 
@@ -194,7 +172,7 @@ namespace GARTARO.Tests
 			Plug("RebootRequest", "MAIN");
 			DBLoadDeviceItem back = new DBLoadDeviceItem(new DBLoadWrapper().GetInfo());
 
-			back.UpdateComponent("MAIN", Write("main.bin", "VERSION=5.3"));
+			back.UpdateComponent("MAIN", m_standIns.Write("main.bin", "VERSION=5.3"));
 			Assert.True(WaitFor(() => back.IsAlertSet));
 			Assert.Equal("Please physically restart the Digital Back to continue", back.AlertText);
 			Assert.Equal("5.2.1", BackAttributeOf("MAIN"));
@@ -207,7 +185,7 @@ namespace GARTARO.Tests
 
 		private string BackAttributeOf(string component)
 		{
-			return (string)XDocument.Load(m_state).Root.Element("Back").Elements("Component").Single(c => (string)c.Attribute("Name") == component).Attribute("Version");
+			return (string)XDocument.Load(m_standIns.State).Root.Element("Back").Elements("Component").Single(c => (string)c.Attribute("Name") == component).Attribute("Version");
 		}
 
 		[Fact]
@@ -216,7 +194,7 @@ namespace GARTARO.Tests
 			Plug();
 			DBLoadDeviceItem back = new DBLoadDeviceItem(new DBLoadWrapper().GetInfo());
 
-			back.UpdateComponent("TGEN", Write("tgen.bin", "VERSION=1.0"));
+			back.UpdateComponent("TGEN", m_standIns.Write("tgen.bin", "VERSION=1.0"));
 
 			Assert.True(WaitFor(() => !back.IsBusy));
 			Assert.Equal("Failed to update component: TGEN", back.UpdateStatusMessage);
@@ -232,7 +210,7 @@ namespace GARTARO.Tests
 		public void FirmwareSetUpdatesTheBack(bool package)
 		{
 			Start();
-			string fwr = Path.Combine(m_dir, "P45.fwr");
+			string fwr = Path.Combine(m_standIns.Folder, "P45.fwr");
 			using (ZipFile zip = new ZipFile())
 			{
 				zip.AddEntry("Manifest.xml", "<release compatible_version='1' models='P45+' release_version='3.2'>" +
@@ -309,8 +287,8 @@ namespace GARTARO.Tests
 		{
 			Start();
 			Plug();
-			string backup = Directory.CreateDirectory(Path.Combine(m_dir, "backup")).FullName;
-			using (CalibrationDialog dialog = new CalibrationDialog(backup, Write("new.calib", "SERIAL=DB012345\r\nDATE=1300000000")))
+			string backup = Directory.CreateDirectory(Path.Combine(m_standIns.Folder, "backup")).FullName;
+			using (CalibrationDialog dialog = new CalibrationDialog(backup, m_standIns.Write("new.calib", "SERIAL=DB012345\r\nDATE=1300000000")))
 			{
 				Assert.Equal(new[] { "Success" }, Upload(dialog, DialogResult.OK));
 				Assert.Equal("2011/03/13 07:06", Field<Label>(dialog, "CalFileCreated").Text);
@@ -327,7 +305,7 @@ namespace GARTARO.Tests
 		{
 			Start();
 			Plug();
-			using (CalibrationDialog dialog = new CalibrationDialog(m_dir, Write("other.calib", "SERIAL=DB999999\r\nDATE=1300000000")))
+			using (CalibrationDialog dialog = new CalibrationDialog(m_standIns.Folder, m_standIns.Write("other.calib", "SERIAL=DB999999\r\nDATE=1300000000")))
 			{
 				dialog.Show();
 				Assert.Equal(new[] { "Digital Back/Calibration file mismatch" }, Pump(captions => captions.Count > 0 && !dialog.Visible, DialogResult.Cancel));
@@ -341,7 +319,7 @@ namespace GARTARO.Tests
 		{
 			Start();
 			Plug();
-			using (CalibrationDialog dialog = new CalibrationDialog(Path.Combine(m_dir, "missing"), Write("new.calib", "SERIAL=DB012345\r\nDATE=1300000000")))
+			using (CalibrationDialog dialog = new CalibrationDialog(Path.Combine(m_standIns.Folder, "missing"), m_standIns.Write("new.calib", "SERIAL=DB012345\r\nDATE=1300000000")))
 			{
 				Assert.Equal(new[] { "Unable to write to backup Path" }, Upload(dialog, DialogResult.No));
 				Assert.True(dialog.Visible);

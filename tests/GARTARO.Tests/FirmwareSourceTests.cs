@@ -33,16 +33,16 @@ namespace GARTARO.Tests
 </CamLoadDevices>";
 
 		private readonly Dictionary<string, Process> m_servers = new Dictionary<string, Process>();
-		private readonly string m_oldDevices = Environment.GetEnvironmentVariable("CAMLOAD_DEVICES");
-		private readonly string m_oldState = Environment.GetEnvironmentVariable("DBLOAD_STATE");
+		private readonly StandIns m_standIns = new StandIns(Devices);
 
-		public readonly string Folder = Path.Combine(Path.GetTempPath(), "server-" + Guid.NewGuid().ToString("N"));
+		public readonly string Folder;
 		public readonly string Site;
 		public readonly string Url;
 		public readonly string GoneUrl = "http://127.0.0.1:" + FreePort() + "/";
 
 		public UpdateServerFixture()
 		{
+			Folder = m_standIns.Folder;
 			Site = Path.Combine(Folder, "site");
 			using (Process build = Process.Start(new ProcessStartInfo("python3", "\"" + BuildScript() + "\" \"" + Site + "\"") { UseShellExecute = false }))
 			{
@@ -54,14 +54,7 @@ namespace GARTARO.Tests
 			Directory.CreateDirectory(app);
 			File.WriteAllText(Path.Combine(app, "FirmwareUpdater.cfg"), "<config><server_list selected='Stand-in'><server name='Stand-in'>" + Url +
 				"</server><server name='Gone'>" + GoneUrl + "</server></server_list></config>");
-			File.WriteAllText(Path.Combine(Folder, "devices.xml"), Devices);
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", Path.Combine(Folder, "devices.xml"));
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", Path.Combine(Folder, "no-back.xml"));
-			// A firmware library of an earlier start deletes the shared temp folder when it is finalized,
-			// so earlier ones are finalized before this start extracts anything there.
-			GC.Collect();
-			GC.WaitForPendingFinalizers();
-			Program.Initialize(app);
+			m_standIns.Start(app);
 			SpinWait.SpinUntil(() => Program.DevicesList.Devices.Count == 4, 5000);
 		}
 
@@ -107,15 +100,11 @@ namespace GARTARO.Tests
 
 		public void Dispose()
 		{
-			Program.Shutdown();
 			foreach (Process server in m_servers.Values.Where(p => !p.HasExited))
 			{
 				server.Kill();
 			}
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", m_oldDevices);
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", m_oldState);
-			try { Directory.Delete(Folder, true); }
-			catch (IOException) { }
+			m_standIns.Dispose();
 		}
 	}
 

@@ -33,31 +33,19 @@ namespace GARTARO.Tests
   </quick_serial_numbers>
 </server_list></config>";
 
-		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "serial-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_oldDevices = Environment.GetEnvironmentVariable("CAMLOAD_DEVICES");
-		private readonly string m_oldState = Environment.GetEnvironmentVariable("DBLOAD_STATE");
+		private readonly StandIns m_standIns = new StandIns(Devices);
 		private readonly CamLoadDeviceItem m_item;
 
 		public SerialTests()
 		{
-			Directory.CreateDirectory(m_dir);
-			File.WriteAllText(Path.Combine(m_dir, "devices.xml"), Devices);
-			File.WriteAllText(Path.Combine(m_dir, "FirmwareUpdater.cfg"), Config);
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", Path.Combine(m_dir, "devices.xml"));
-			// No state file: no digital back, so the DBLoad listener raises nothing.
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", Path.Combine(m_dir, "no-back.xml"));
-			Program.Initialize(m_dir);
+			m_standIns.Write("FirmwareUpdater.cfg", Config);
+			m_standIns.Start(m_standIns.Folder);
 			m_item = Program.DevicesList.Devices.OfType<CamLoadDeviceItem>().Single();
 		}
 
 		public void Dispose()
 		{
-			Program.Shutdown();
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", m_oldDevices);
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", m_oldState);
-			// The firmware library's web source may still be writing its cache here.
-			try { Directory.Delete(m_dir, true); }
-			catch (IOException) { }
+			m_standIns.Dispose();
 		}
 
 		[Fact]

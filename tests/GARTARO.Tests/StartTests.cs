@@ -31,29 +31,18 @@ namespace GARTARO.Tests
   </Device>
 </CamLoadDevices>";
 
-		private readonly string m_folder = Path.Combine(Path.GetTempPath(), "start-" + Guid.NewGuid().ToString("N"));
+		private readonly StandIns m_standIns = new StandIns(TwoCameras);
 		private readonly string m_app;
-		private readonly string m_devices;
-		private readonly string m_oldDevices = Environment.GetEnvironmentVariable("CAMLOAD_DEVICES");
-		private readonly string m_oldState = Environment.GetEnvironmentVariable("DBLOAD_STATE");
 
 		public StartTests()
 		{
-			m_app = Path.Combine(m_folder, "app");
-			m_devices = Path.Combine(m_folder, "devices.xml");
+			m_app = Path.Combine(m_standIns.Folder, "app");
 			Directory.CreateDirectory(m_app);
-			File.WriteAllText(m_devices, TwoCameras);
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", m_devices);
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", Path.Combine(m_folder, "no-back.xml"));
 		}
 
 		public void Dispose()
 		{
-			Program.Shutdown();
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", m_oldDevices);
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", m_oldState);
-			try { Directory.Delete(m_folder, true); }
-			catch (IOException) { }
+			m_standIns.Dispose();
 		}
 
 		/// <summary>
@@ -61,7 +50,7 @@ namespace GARTARO.Tests
 		/// </summary>
 		private string WebSource(string name)
 		{
-			string site = Path.Combine(m_folder, name);
+			string site = Path.Combine(m_standIns.Folder, name);
 			Directory.CreateDirectory(site);
 			File.WriteAllText(Path.Combine(site, "update_list.xml"), "<update_list compatible_version='1'><family models='iX Camera'><generation>" +
 				"<fwr_file version='1.0'>" + name + ".fwr</fwr_file></generation></family></update_list>");
@@ -86,7 +75,7 @@ namespace GARTARO.Tests
   <quick_serial_numbers><serialNumber name='Demo body' value='DF000001' /></quick_serial_numbers>
 </server_list></config>");
 
-			Program.Initialize(m_app);
+			m_standIns.Start(m_app);
 
 			Assert.Equal("Mirror", Program.Config.SelectedServerName);
 			Assert.Equal(new[] { "Main=http://127.0.0.1:1/", "Mirror=http://127.0.0.1:2/" }, Program.Config.ServersList.Select(s => s.Key + "=" + s.Value));
@@ -109,8 +98,8 @@ namespace GARTARO.Tests
 			File.WriteAllText(Path.Combine(m_app, "FirmwareUpdater.cfg"), "<config><server_list selected='Selected'><server name='Other'>" +
 				WebSource("other") + "</server><server name='Selected'>" + WebSource("selected") + "</server></server_list></config>");
 
-			Program.Initialize(m_app);
-			string dropped = Path.Combine(m_folder, "dropped.fwr");
+			m_standIns.Start(m_app);
+			string dropped = Path.Combine(m_standIns.Folder, "dropped.fwr");
 			Package(dropped);
 			Program.FirmwareLibrary.AddFirmwareFile(dropped);
 
@@ -121,7 +110,7 @@ namespace GARTARO.Tests
 		[Fact]
 		public void EachCameraModelBecomesADeviceItem_AnUnpluggedOneLeavesAndIsDisposed()
 		{
-			Program.Initialize(m_app);
+			m_standIns.Start(m_app);
 
 			IDeviceItem[] items = Program.DevicesList.Devices.ToArray();
 			Assert.All(items, item => Assert.IsType<CamLoadDeviceItem>(item));
@@ -130,7 +119,7 @@ namespace GARTARO.Tests
 				items.Select(d => string.Format("{0} {1} {2} {3} {4} via {5}: {6}", d.ModelManufacturer, d.ModelName, d.SerialNumber, d.ModelId, d.ModelType,
 					d.DeviceName, string.Join(", ", d.FirmwareComponents.Select(c => c.ComponentName + " " + c.ComponentVersion)))));
 
-			File.WriteAllText(m_devices, TwoCameras.Substring(0, TwoCameras.IndexOf("  <Device id='32'")) + "</CamLoadDevices>");
+			File.WriteAllText(m_standIns.Devices, TwoCameras.Substring(0, TwoCameras.IndexOf("  <Device id='32'")) + "</CamLoadDevices>");
 
 			// The devices list posts the CamLoad events to the dispatcher of its own thread.
 			Assert.True(SpinWait.SpinUntil(() =>

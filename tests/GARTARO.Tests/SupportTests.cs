@@ -21,13 +21,8 @@ namespace GARTARO.Tests
 	/// </summary>
 	public class SupportTests : IDisposable
 	{
-		private readonly string m_folder = Path.Combine(Path.GetTempPath(), "support-" + Guid.NewGuid().ToString("N"));
+		private readonly StandIns m_standIns = new StandIns("<CamLoadDevices />");
 		private Process m_feedbackServer;
-
-		public SupportTests()
-		{
-			Directory.CreateDirectory(m_folder);
-		}
 
 		public void Dispose()
 		{
@@ -36,14 +31,7 @@ namespace GARTARO.Tests
 				m_feedbackServer.Kill();
 				m_feedbackServer.WaitForExit();
 			}
-			Program.Shutdown();
-			try
-			{
-				Directory.Delete(m_folder, true);
-			}
-			catch (IOException)
-			{
-			}
+			m_standIns.Dispose();
 		}
 
 		private static object Field(object target, string name)
@@ -82,7 +70,7 @@ namespace GARTARO.Tests
 			int fPort = ((IPEndPoint)fListener.LocalEndpoint).Port;
 			fListener.Stop();
 			string fScript = Path.Combine(Path.GetDirectoryName(source), "..", "..", "stubs", "FeedbackServer", "feedback_server.py");
-			m_feedbackServer = Process.Start(new ProcessStartInfo("python3", "\"" + fScript + "\" " + fPort + " \"" + Path.Combine(m_folder, "reports") + "\"") { UseShellExecute = false });
+			m_feedbackServer = Process.Start(new ProcessStartInfo("python3", "\"" + fScript + "\" " + fPort + " \"" + Path.Combine(m_standIns.Folder, "reports") + "\"") { UseShellExecute = false });
 			string fUrl = "http://127.0.0.1:" + fPort + "/";
 			SpinWait.SpinUntil(() => { try { using (new TcpClient("127.0.0.1", fPort)) return true; } catch (SocketException) { return false; } }, 10000);
 			return fUrl;
@@ -126,7 +114,7 @@ namespace GARTARO.Tests
 			{
 				FirmwareUpdater.Properties.Settings.Default.Reload();
 			}
-			string[] fReports = Directory.GetFiles(Path.Combine(m_folder, "reports"));
+			string[] fReports = Directory.GetFiles(Path.Combine(m_standIns.Folder, "reports"));
 			Assert.Single(fReports);
 			Assert.Equal("Outer failure", (string)XElement.Load(fReports[0]).Element("exception").Element("message"));
 		}
@@ -134,7 +122,7 @@ namespace GARTARO.Tests
 		[Fact]
 		public void ConsoleWindowShowsTheLogLines()
 		{
-			Program.Initialize(Path.Combine(m_folder, "app"));
+			m_standIns.Start(Path.Combine(m_standIns.Folder, "app"));
 			Program.Log.LogLine("A line for the console");
 			SpinWait.SpinUntil(() => Array.Exists(Program.Log.ConsoleContent, l => l.EndsWith("A line for the console")), 5000);
 			// Mono's Dispatcher cannot post the log's change notification, so the window is
@@ -150,15 +138,15 @@ namespace GARTARO.Tests
 		[Fact]
 		public void DroppedConfigIsSavedAndReadAtTheNextStart()
 		{
-			string fApp = Path.Combine(m_folder, "app");
-			string fDropped = Path.Combine(m_folder, "dropped.cfg");
+			string fApp = Path.Combine(m_standIns.Folder, "app");
+			string fDropped = Path.Combine(m_standIns.Folder, "dropped.cfg");
 			File.WriteAllText(fDropped, "<config><server_list selected='Local'><server name='Local'>http://127.0.0.1:1/</server></server_list></config>");
-			Program.Initialize(fApp);
+			m_standIns.Start(fApp);
 			Assert.True(Program.SaveConfig(fDropped));
-			Assert.False(Program.SaveConfig(Path.Combine(m_folder, "missing.cfg")));
+			Assert.False(Program.SaveConfig(Path.Combine(m_standIns.Folder, "missing.cfg")));
 			Program.Shutdown();
 
-			Program.Initialize(fApp);
+			m_standIns.Start(fApp);
 			Assert.Equal("Local", Program.Config.SelectedServerName);
 		}
 
@@ -166,13 +154,13 @@ namespace GARTARO.Tests
 		public void DebugFeaturesAreOnOnlyWithTheMarkerFileInTheWorkingFolder()
 		{
 			string fMarker = Path.Combine(Environment.CurrentDirectory, "turnDebugLogsOn");
-			Program.Initialize(Path.Combine(m_folder, "app"));
+			m_standIns.Start(Path.Combine(m_standIns.Folder, "app"));
 			Assert.False(Program.EnableDebugFeatures);
 			Program.Shutdown();
 			File.WriteAllText(fMarker, "");
 			try
 			{
-				Program.Initialize(Path.Combine(m_folder, "app"));
+				m_standIns.Start(Path.Combine(m_standIns.Folder, "app"));
 				Assert.True(Program.EnableDebugFeatures);
 			}
 			finally

@@ -32,32 +32,11 @@ namespace GARTARO.Tests
   </Device>
 </CamLoadDevices>";
 
-		private readonly string m_dir = Path.Combine(Path.GetTempPath(), "ui-" + Guid.NewGuid().ToString("N"));
-		private readonly string m_oldDevices = Environment.GetEnvironmentVariable("CAMLOAD_DEVICES");
-		private readonly string m_oldState = Environment.GetEnvironmentVariable("DBLOAD_STATE");
-		private bool m_started;
-
-		public UiTests()
-		{
-			Directory.CreateDirectory(m_dir);
-		}
+		private readonly StandIns m_standIns = new StandIns(Devices);
 
 		public void Dispose()
 		{
-			if (m_started)
-			{
-				Program.Shutdown();
-			}
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", m_oldDevices);
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", m_oldState);
-			Directory.Delete(m_dir, true);
-		}
-
-		private string Write(string name, string text)
-		{
-			string path = Path.Combine(m_dir, name);
-			File.WriteAllText(path, text);
-			return path;
+			m_standIns.Dispose();
 		}
 
 		/// <summary>
@@ -65,10 +44,7 @@ namespace GARTARO.Tests
 		/// </summary>
 		private CamLoadDeviceItem StartWithCamera()
 		{
-			Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", Write("devices.xml", Devices));
-			Environment.SetEnvironmentVariable("DBLOAD_STATE", Path.Combine(m_dir, "no-back.xml"));
-			Program.Initialize(m_dir);
-			m_started = true;
+			m_standIns.Start(m_standIns.Folder);
 			return Program.DevicesList.Devices.OfType<CamLoadDeviceItem>().Single();
 		}
 
@@ -110,7 +86,7 @@ namespace GARTARO.Tests
 		[Fact]
 		public void ShutterDialogShowsTheFilesSerialAndUploadsIt()
 		{
-			string file = Write("shutter.txt", "SERIAL=IX000123\nDELAY=12\n");
+			string file = m_standIns.Write("shutter.txt", "SERIAL=IX000123\nDELAY=12\n");
 			using (ShutterParamsDialog dialog = OpenShutterDialog(file))
 			{
 				Assert.Equal("IX000123", dialog.m_labelSerialNumber.Text);
@@ -119,14 +95,14 @@ namespace GARTARO.Tests
 				dialog.Upload();
 
 				Assert.Equal("Shutter parameters uploaded.", dialog.m_labelStatus.Text);
-				Assert.Contains("DELAY=12", File.ReadAllText(Path.Combine(m_dir, "devices.xml")));
+				Assert.Contains("DELAY=12", File.ReadAllText(m_standIns.Devices));
 			}
 		}
 
 		[Fact]
 		public void ShutterDialogReportsAMissingFile()
 		{
-			using (ShutterParamsDialog dialog = OpenShutterDialog(Path.Combine(m_dir, "missing.txt")))
+			using (ShutterParamsDialog dialog = OpenShutterDialog(Path.Combine(m_standIns.Folder, "missing.txt")))
 			{
 				Assert.StartsWith("Cannot read missing.txt:", dialog.m_labelStatus.Text);
 				Assert.Equal("", dialog.m_labelSerialNumber.Text);
@@ -138,7 +114,7 @@ namespace GARTARO.Tests
 		public void DroppedBinaryIsUploadedToTheChosenComponent()
 		{
 			CamLoadDeviceItem item = StartWithCamera();
-			string binary = Write("main.bin", "VERSION=1.3.0\n");
+			string binary = m_standIns.Write("main.bin", "VERSION=1.3.0\n");
 			using (BinaryFirmwareTypeSelection dialog = new BinaryFirmwareTypeSelection(item, binary))
 			{
 				Assert.Equal(new[] { "Main", "FPGA" }, dialog.m_listBoxComponents.Items.Cast<string>());

@@ -34,35 +34,28 @@ namespace GARTARO.Tests
 			private const string Three = "<Component name='Main' version='1.2.0' /><Component name='FPGA' version='01.04.0007' /><Component name='Boot' version='2.0.0' />";
 			private const string Package = "packageSupport='true' packageVersion='1.2.0'";
 
-			private readonly string m_oldDevices = Environment.GetEnvironmentVariable("CAMLOAD_DEVICES");
-			private readonly string m_oldState = Environment.GetEnvironmentVariable("DBLOAD_STATE");
-			public readonly string Folder = Path.Combine(Path.GetTempPath(), "update-" + Guid.NewGuid().ToString("N"));
+			private readonly StandIns m_standIns;
 
 			public Cameras()
 			{
-				Directory.CreateDirectory(Path.Combine(Folder, "app"));
 				// 44 and 48 take packages, 45 too and disconnects afterwards; 50 has components of its own.
 				string devices = string.Concat(Enumerable.Range(41, 9).Select(id => string.Format(Model, id,
 					id == 44 || id == 48 ? Package : id == 45 ? Package + " disconnectsAfterPackage='true'" : "", Three))) +
 					string.Format(Model, 50, "", "<Component name='MAIN' version='1.2.0' /><Component name='Extra' version='3.0' />" +
 					"<Component name='BOOT' version='1.0.0' /><Component name='FPGA' version='02.00.0000' />");
-				File.WriteAllText(Path.Combine(Folder, "devices.xml"), "<CamLoadDevices>" + devices + "</CamLoadDevices>");
-				Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", Path.Combine(Folder, "devices.xml"));
-				Environment.SetEnvironmentVariable("DBLOAD_STATE", Path.Combine(Folder, "no-back.xml"));
-				// A firmware library of an earlier start deletes the shared temp folder when it is finalized,
-				// so earlier ones are finalized before this start extracts anything there.
-				GC.Collect();
-				GC.WaitForPendingFinalizers();
-				Program.Initialize(Path.Combine(Folder, "app"));
+				m_standIns = new StandIns("<CamLoadDevices>" + devices + "</CamLoadDevices>");
+				Directory.CreateDirectory(Path.Combine(Folder, "app"));
+				m_standIns.Start(Path.Combine(Folder, "app"));
+			}
+
+			public string Folder
+			{
+				get { return m_standIns.Folder; }
 			}
 
 			public void Dispose()
 			{
-				Program.Shutdown();
-				Environment.SetEnvironmentVariable("CAMLOAD_DEVICES", m_oldDevices);
-				Environment.SetEnvironmentVariable("DBLOAD_STATE", m_oldState);
-				try { Directory.Delete(Folder, true); }
-				catch (IOException) { }
+				m_standIns.Dispose();
 			}
 		}
 
