@@ -148,9 +148,8 @@ namespace GARTARO.CamLoad
 			return Call(library => library.ModelIndex(devId, modelName));
 		}
 
-		private uint ComponentIndex(uint devId, string modelName, string componentName)
+		private uint ComponentIndex(uint devId, uint modelIndex, string componentName)
 		{
-			uint modelIndex = ModelIndex(devId, modelName);
 			return Call(library => library.ComponentIndex(devId, modelIndex, componentName));
 		}
 
@@ -191,7 +190,8 @@ namespace GARTARO.CamLoad
 
 		public void UpdateFirmware(string filePath, uint devId, string modelName, string componentName)
 		{
-			UpdateFirmware(filePath, devId, ModelIndex(devId, modelName), ComponentIndex(devId, modelName, componentName));
+			uint modelIndex = ModelIndex(devId, modelName);
+			UpdateFirmware(filePath, devId, modelIndex, ComponentIndex(devId, modelIndex, componentName));
 		}
 
 		public void UpdateFirmwarePackage(string filePath, uint devId, uint modelIndex)
@@ -214,7 +214,8 @@ namespace GARTARO.CamLoad
 
 		public short CompareFWComponentVersion(uint devId, string modelName, string componentName, string InputVersionString)
 		{
-			return CompareFWComponentVersion(devId, ModelIndex(devId, modelName), ComponentIndex(devId, modelName, componentName), InputVersionString);
+			uint modelIndex = ModelIndex(devId, modelName);
+			return CompareFWComponentVersion(devId, modelIndex, ComponentIndex(devId, modelIndex, componentName), InputVersionString);
 		}
 
 		public string FormatToUserFriendlyFWComponentVersion(uint devId, uint modelIndex, uint componentIndex, string InputVersionString)
@@ -224,7 +225,8 @@ namespace GARTARO.CamLoad
 
 		public string FormatToUserFriendlyFWComponentVersion(uint devId, string modelName, string componentName, string InputVersionString)
 		{
-			return FormatToUserFriendlyFWComponentVersion(devId, ModelIndex(devId, modelName), ComponentIndex(devId, modelName, componentName), InputVersionString);
+			uint modelIndex = ModelIndex(devId, modelName);
+			return FormatToUserFriendlyFWComponentVersion(devId, modelIndex, ComponentIndex(devId, modelIndex, componentName), InputVersionString);
 		}
 
 		public void UpgradeSerialNumber(uint deviceId, string modelName, string serialNumber)
