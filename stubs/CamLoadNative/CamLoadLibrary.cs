@@ -262,11 +262,7 @@ namespace CamLoadNative
 		/// <summary>Starts flashing a component with the version the binary carries.</summary>
 		public void UpdateComponent(string file, uint deviceId, uint modelIndex, uint componentIndex)
 		{
-			string component;
-			lock (m_lock)
-			{
-				component = ComponentNames(deviceId, modelIndex).ElementAtOrDefault((int)componentIndex);
-			}
+			string component = ComponentNames(deviceId, modelIndex).ElementAtOrDefault((int)componentIndex);
 			if (component == null)
 			{
 				throw new NativeCamLoadException("Unknown component index " + componentIndex);
@@ -324,9 +320,15 @@ namespace CamLoadNative
 				lock (m_lock)
 				{
 					XElement model = Model(deviceId, modelIndex);
-					(component == null ? values.Where(v => v.Key != "PACKAGE") : new[] { new KeyValuePair<string, string>(component, version) })
-						.Select(v => new KeyValuePair<XElement, string>(model.Elements("Component").ElementAt((int)IndexOf(model.Elements("Component"), v.Key, "component")), v.Value))
-						.ToList().ForEach(v => v.Key.SetAttributeValue("version", v.Value));
+					IEnumerable<KeyValuePair<string, string>> versions = component == null
+						? values.Where(v => v.Key != "PACKAGE") : new[] { new KeyValuePair<string, string>(component, version) };
+					// Every component is looked up before any version changes, so an unknown one changes nothing.
+					List<KeyValuePair<XElement, string>> installs = versions
+						.Select(v => new KeyValuePair<XElement, string>(Component(model, v.Key), v.Value)).ToList();
+					foreach (KeyValuePair<XElement, string> install in installs)
+					{
+						install.Key.SetAttributeValue("version", install.Value);
+					}
 					if (component == null)
 					{
 						model.SetAttributeValue("packageVersion", version);
@@ -545,6 +547,11 @@ namespace CamLoadNative
 				throw new NativeCamLoadException("Unknown model index " + modelIndex + " of device " + deviceId);
 			}
 			return model;
+		}
+
+		private static XElement Component(XElement model, string name)
+		{
+			return model.Elements("Component").ElementAt((int)IndexOf(model.Elements("Component"), name, "component"));
 		}
 
 		private string[] Components(uint deviceId, uint modelIndex, string attribute)

@@ -165,7 +165,7 @@ namespace DBLoad
                 return 0;
             }
 
-            XElement component = back.Elements("Component").FirstOrDefault(c => string.Equals((string)c.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
+            XElement component = FindComponent(back, name);
             if (component == null)
                 return Fail("Unknown component");
             Dictionary<string, string> binary = ReadValues(File.ReadAllLines(file));
@@ -189,9 +189,14 @@ namespace DBLoad
             return 0;
         }
 
+        static XElement FindComponent(XElement back, string name)
+        {
+            return back.Elements("Component").FirstOrDefault(c => string.Equals((string)c.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
+        }
+
         static void InstallComponent(XElement back, string name, string version)
         {
-            XElement component = back.Elements("Component").FirstOrDefault(c => string.Equals((string)c.Attribute("Name"), name, StringComparison.OrdinalIgnoreCase));
+            XElement component = FindComponent(back, name);
             if (component == null)
                 back.Add(component = new XElement("Component", new XAttribute("Name", name.ToUpperInvariant())));
             component.SetAttributeValue("Version", version);
