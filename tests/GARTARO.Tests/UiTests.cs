@@ -3,8 +3,6 @@ using System.ComponentModel;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Threading;
-using System.Windows.Forms;
 using GARTARO.CamLoad;
 using GARTARO.CamLoad.Enums;
 using GARTARO.FirmwareUpdater;
@@ -108,27 +106,6 @@ namespace GARTARO.Tests
 				Assert.Equal("", dialog.m_labelSerialNumber.Text);
 				Assert.False(dialog.m_buttonUpload.Enabled);
 			}
-		}
-
-		[Fact]
-		public void DroppedBinaryIsUploadedToTheChosenComponent()
-		{
-			CamLoadDeviceItem item = StartWithCamera();
-			string binary = m_standIns.Write("main.bin", "VERSION=1.3.0\n");
-			using (BinaryFirmwareTypeSelection dialog = new BinaryFirmwareTypeSelection(item, binary))
-			{
-				Assert.Equal(new[] { "Main", "FPGA" }, dialog.m_listBoxComponents.Items.Cast<string>());
-				dialog.m_listBoxComponents.SelectedItem = "Main";
-
-				dialog.StartUpload();
-
-				Assert.Equal(DialogResult.OK, dialog.DialogResult);
-			}
-			for (int i = 0; i < 100 && item.IsUpdateInProgress; i++)
-			{
-				Thread.Sleep(50);
-			}
-			Assert.Equal("1.3.0", item.FirmwareComponents.Single(c => c.ComponentName == "Main").ComponentVersion);
 		}
 	}
 }

@@ -80,7 +80,10 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
                 serialNumbers.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
             // The update list's models and hardware revisions, keyed by name, let a set that is not yet downloaded match.
             foreach (var model in (models ?? string.Empty).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                m_model2VersionAndHwRevision.Add(model, new VersionAndHwRevision(name, String.IsNullOrEmpty(hardwareRevisions) ? null : hardwareRevisions.Split(',')));
+            {
+                m_model2VersionAndHwRevision.Add(model, new VersionAndHwRevision(name,
+                    String.IsNullOrEmpty(hardwareRevisions) ? null : hardwareRevisions.Split(',')));
+            }
             m_releaseDate = releaseDate;
             m_hasManifestBeenRead = false;
 
