@@ -5,9 +5,6 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using GARTARO.FirmwareUpdater;
 using GARTARO.FirmwareUpdater.DBLoad;
@@ -38,13 +35,13 @@ namespace GARTARO.Tests
 		public readonly string Folder;
 		public readonly string Site;
 		public readonly string Url;
-		public readonly string GoneUrl = "http://127.0.0.1:" + FreePort() + "/";
+		public readonly string GoneUrl = "http://127.0.0.1:" + StandIns.FreePort() + "/";
 
 		public UpdateServerFixture()
 		{
 			Folder = m_standIns.Folder;
 			Site = Path.Combine(Folder, "site");
-			using (Process build = Process.Start(new ProcessStartInfo("python3", "\"" + BuildScript() + "\" \"" + Site + "\"") { UseShellExecute = false }))
+			using (Process build = Process.Start(new ProcessStartInfo("python3", "\"" + StandIns.StubFile(Path.Combine("UpdateServer", "build.py")) + "\" \"" + Site + "\"") { UseShellExecute = false }))
 			{
 				build.WaitForExit();
 			}
@@ -59,36 +56,13 @@ namespace GARTARO.Tests
 		}
 
 		/// <summary>
-		/// The build artifacts may lie outside the tree, so the script is found from this source file.
-		/// </summary>
-		private static string BuildScript([CallerFilePath] string source = null)
-		{
-			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "stubs", "UpdateServer", "build.py");
-		}
-
-		private static int FreePort()
-		{
-			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-			listener.Start();
-			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-			listener.Stop();
-			return port;
-		}
-
-		/// <summary>
 		/// Serves the folder with python3 -m http.server and returns its address once it answers.
 		/// </summary>
 		public string Serve(string folder)
 		{
-			int port = FreePort();
+			int port = StandIns.FreePort();
 			string url = "http://127.0.0.1:" + port + "/";
-			m_servers[url] = Process.Start(new ProcessStartInfo("python3", "-m http.server " + port + " --bind 127.0.0.1")
-				{ WorkingDirectory = folder, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
-			SpinWait.SpinUntil(() =>
-			{
-				try { using (new TcpClient("127.0.0.1", port)) { return true; } }
-				catch (SocketException) { return false; }
-			}, 5000);
+			m_servers[url] = StandIns.StartServer("-m http.server " + port + " --bind 127.0.0.1", port, folder);
 			return url;
 		}
 

@@ -1,5 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using GARTARO.FirmwareUpdater;
 
 namespace GARTARO.Tests
@@ -47,6 +52,40 @@ namespace GARTARO.Tests
 			GC.WaitForPendingFinalizers();
 			Program.Initialize(applicationFolder);
 			m_started = true;
+		}
+
+		/// <summary>
+		/// A file of the stand-ins under stubs/. The build artifacts may lie outside the tree, so it
+		/// is found from this source file.
+		/// </summary>
+		public static string StubFile(string relativePath, [CallerFilePath] string source = null)
+		{
+			return Path.Combine(Path.GetDirectoryName(source), "..", "..", "stubs", relativePath);
+		}
+
+		public static int FreePort()
+		{
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			return port;
+		}
+
+		/// <summary>
+		/// Starts python3 with the arguments in the folder and returns it once a server answers on
+		/// the loopback port.
+		/// </summary>
+		public static Process StartServer(string arguments, int port, string workingDirectory)
+		{
+			Process server = Process.Start(new ProcessStartInfo("python3", arguments)
+				{ WorkingDirectory = workingDirectory, UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
+			SpinWait.SpinUntil(() =>
+			{
+				try { using (new TcpClient("127.0.0.1", port)) { return true; } }
+				catch (SocketException) { return false; }
+			}, 10000);
+			return server;
 		}
 
 		public void Dispose()

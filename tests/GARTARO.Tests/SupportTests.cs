@@ -1,10 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -63,17 +60,12 @@ namespace GARTARO.Tests
 			return fDialog;
 		}
 
-		private string StartFeedbackServer([CallerFilePath] string source = null)
+		private string StartFeedbackServer()
 		{
-			TcpListener fListener = new TcpListener(IPAddress.Loopback, 0);
-			fListener.Start();
-			int fPort = ((IPEndPoint)fListener.LocalEndpoint).Port;
-			fListener.Stop();
-			string fScript = Path.Combine(Path.GetDirectoryName(source), "..", "..", "stubs", "FeedbackServer", "feedback_server.py");
-			m_feedbackServer = Process.Start(new ProcessStartInfo("python3", "\"" + fScript + "\" " + fPort + " \"" + Path.Combine(m_standIns.Folder, "reports") + "\"") { UseShellExecute = false });
-			string fUrl = "http://127.0.0.1:" + fPort + "/";
-			SpinWait.SpinUntil(() => { try { using (new TcpClient("127.0.0.1", fPort)) return true; } catch (SocketException) { return false; } }, 10000);
-			return fUrl;
+			int fPort = StandIns.FreePort();
+			string fScript = StandIns.StubFile(Path.Combine("FeedbackServer", "feedback_server.py"));
+			m_feedbackServer = StandIns.StartServer("\"" + fScript + "\" " + fPort + " \"" + Path.Combine(m_standIns.Folder, "reports") + "\"", fPort, m_standIns.Folder);
+			return "http://127.0.0.1:" + fPort + "/";
 		}
 
 		[Fact]
