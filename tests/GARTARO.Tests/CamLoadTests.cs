@@ -179,6 +179,10 @@ namespace GARTARO.Tests
 			launcher = service.CreateActionLauncher(EnumDeviceServiceAction.iX_DEVICE_SERVICE_FP_SHUTTER_ACTION_UPLOAD_PARAMS);
 			launcher.AddString(m_standIns.Write("other.txt", "SERIAL=IX999999"));
 			Assert.Throws<CamLoadException>(() => launcher.Perform());
+
+			// A second Dispose frees nothing again.
+			((IDisposable)launcher).Dispose();
+			((IDisposable)launcher).Dispose();
 		}
 
 		[Fact]

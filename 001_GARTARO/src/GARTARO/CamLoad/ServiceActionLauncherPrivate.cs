@@ -31,6 +31,7 @@ namespace GARTARO.CamLoad
 				// reversing the order would destroy through a freed pointer.
 				NativeModule.DestroyActionParams(actionParams);
 				NativeModule.Delete((void*)actionParams);
+				this.m_ActionParams = null;
 			}
 			callParams = this.m_CallParams;
 			if (callParams != null)
@@ -39,9 +40,9 @@ namespace GARTARO.CamLoad
 				// memory is deleted.
 				NativeModule.DestroyTypedParams((std.TypedParams*)callParams);
 				NativeModule.Delete((void*)callParams);
+				this.m_CallParams = null;
 			}
-			// The pointer fields are not reset to null here, so a second call would free the same
-			// native blocks again.
+			// The pointer fields are reset to null above, so a second call frees nothing again.
 			this.m_MutableParams = null;
 			return;
 		}
