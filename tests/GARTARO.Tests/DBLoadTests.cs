@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Diagnostics;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -128,6 +130,60 @@ namespace GARTARO.Tests
 
 			File.Delete(m_standIns.State);
 			Assert.True(WaitFor(() => listener.ConnectedDevice == null));
+
+			// A listener that nobody holds any more is finalized, and its polling ends.
+			Thread worker = ListenerThread();
+			Assert.True(WaitFor(() =>
+			{
+				GC.Collect();
+				GC.WaitForPendingFinalizers();
+				return !worker.IsAlive;
+			}));
+		}
+
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		private static Thread ListenerThread()
+		{
+			return (Thread)typeof(DBLoadDeviceListener).GetField("m_workerThread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(new DBLoadDeviceListener());
+		}
+
+		/// <summary>
+		/// A loader that fills its error pipe before it ends its output is still read to the end.
+		/// </summary>
+		[Fact]
+		public void LongErrorOutputDoesNotStallTheRun()
+		{
+			Start();
+			string folder = Directory.CreateDirectory(Path.Combine(m_standIns.Folder, "noisy")).FullName;
+			string loader = Path.Combine(folder, "DBLoad.exe");
+			File.WriteAllText(loader, "#!/bin/sh\nyes 'DBLoad warning' | head -n 8000 >&2\necho '#SERIAL: DB012345'\n");
+			Process.Start("chmod", "+x \"" + loader + "\"").WaitForExit();
+			string current = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = folder;
+			try
+			{
+				DBLoadResult result = null;
+				Thread run = new Thread(() => result = new DBLoadWrapper().GetInfo()) { IsBackground = true };
+				run.Start();
+				Assert.True(run.Join(20000));
+				Assert.Equal("DB012345", result.SerialNumber);
+			}
+			finally
+			{
+				Environment.CurrentDirectory = current;
+			}
+		}
+
+		[Fact]
+		public void VerifiedCodeLineClearsTheOldVersions()
+		{
+			DBLoadResult result = new DBLoadResult(false);
+			result.InterpretOutput("#MAIN: 5.2.1");
+			result.InterpretOutput("#INFO: Success. New code verified.");
+
+			Assert.True(result.GetVersion("MAIN") == DBUpVersion.Zero);
+			// Also when no version came before it.
+			new DBLoadResult(false).InterpretOutput("#INFO: Success. New code verified.");
 		}
 
 		[Fact]

@@ -168,7 +168,7 @@ namespace GARTARO.FirmwareUpdater
 
         void UploadBtnClicked(object sender, MouseEventArgs e)
         {
-            BackgroundWorkerUploadCalib.RunWorkerAsync(Path.Combine(BackupLink.Text, GenerateFileName()));
+            BackgroundWorkerUploadCalib.RunWorkerAsync(Path.Combine(BackupPath, GenerateFileName()));
         }
         #endregion
 
@@ -182,6 +182,9 @@ namespace GARTARO.FirmwareUpdater
 
         void CalInfoGroup_DoubleClick(object sender, EventArgs e)
         {
+            // No other file is picked while one is being checked or uploaded.
+            if (BackgroundWorkerFileInfo.IsBusy || BackgroundWorkerUploadCalib.IsBusy)
+                return;
             AcquireCalibFileName();
         }
 
@@ -502,7 +505,7 @@ namespace GARTARO.FirmwareUpdater
                 return;
             }
             FolderBrowserDialog fbd = new FolderBrowserDialog();
-            fbd.SelectedPath = BackupLink.Text;
+            fbd.SelectedPath = BackupPath;
             fbd.ShowNewFolderButton = true;
             if (fbd.ShowDialog() == DialogResult.OK)
             {

@@ -794,7 +794,8 @@ namespace GARTARO.FirmwareUpdater.DBLoad
 
         public override int GetHashCode()
         {
-            return DeviceManufacturer.GetHashCode() ^ DeviceName.GetHashCode() ^ DeviceType.GetHashCode() ^ SerialNumber.GetHashCode();
+            // Built from fields that Equals compares, ignoring case as it does; no serial counts as empty.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(SerialNumber ?? string.Empty) ^ ModelType.GetHashCode();
         }
 
         public override bool Equals(object obj)

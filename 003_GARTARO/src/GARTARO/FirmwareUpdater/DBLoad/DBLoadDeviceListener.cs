@@ -50,11 +50,13 @@ namespace GARTARO.FirmwareUpdater.DBLoad
     {
       if ((m_workerThread == null) || m_workerThread.ThreadState == System.Threading.ThreadState.Stopped)
       {
+        // The thread holds the listener only through a weak reference, so a listener that nobody
+        // uses any more is finalized, which stops the thread.
         m_workerThread = new Thread(DoScanning);
         m_workerThread.IsBackground = true;
         m_workerThread.Name = "DB Listener thread";
         m_threadRun = true;
-        m_workerThread.Start();
+        m_workerThread.Start(new WeakReference(this));
       }
     }
 
@@ -114,22 +116,24 @@ namespace GARTARO.FirmwareUpdater.DBLoad
       }
     }
 
-    private void DoScanning()
+    private static void DoScanning(object listener)
     {
-      while (m_threadRun)
+      DBLoadDeviceListener self;
+      while ((self = ((WeakReference)listener).Target as DBLoadDeviceListener) != null && self.m_threadRun)
       {
-        DBLoadResult Result = m_dbloadWrapper.GetInfo();
+        DBLoadResult Result = self.m_dbloadWrapper.GetInfo();
 
         // A disconnected result is stored as null, so consecutive disconnected scans compare equal
         // and raise no event.
         if (!Result.Connected)
         {
-          LastScanResult = null;
+          self.LastScanResult = null;
         }
         else
         {
-          LastScanResult = Result;
+          self.LastScanResult = Result;
         }
+        self = null;
         Thread.Sleep(1000);
       }
     }

@@ -505,9 +505,11 @@ namespace GARTARO.FirmwareUpdater.DBLoad.OldFWUpdaterCode
             match = Info.Match(outputLine);
             if (match.Success)
             {
-                if (match.Groups["message"].Value.ToLower().Equals("success. new code verified."))
+                // The message capture ends at the first period, so the rest of the line from the
+                // message on is compared.
+                if (outputLine.Substring(match.Groups["message"].Index).ToLower().Equals("success. new code verified."))
                 {
-                    config.Clear();
+                    this.Config.Clear();
                 }
                 this.StatusInfo = match.Groups["message"].Value;
                 this.LogDBLoadOutputLine(outputLine);

@@ -141,28 +141,30 @@ namespace GARTARO.FirmwareUpdater.DBLoad.OldFWUpdaterCode
                 // The shared start info is changed only inside the lock, so concurrent calls
                 // cannot swap arguments before the process starts.
                 DBLoad.Arguments = DBLoadArguments;
-                Process P = Process.Start(DBLoad);
-
-                
-
-               
-                
-
-                
-                // ReadProcessOutput returns only when standard output reaches its end. The call
-                // after exit collects anything still buffered.
-                while (!P.HasExited)
+                using (Process P = Process.Start(DBLoad))
                 {
-                    ReadProcessOutput(P, Result);
+                    // Standard error is read as it comes, so a child that fills that pipe cannot
+                    // stall standard output.
+                    P.ErrorDataReceived += LogErrorLine;
+                    P.BeginErrorReadLine();
+
+                    // ReadProcessOutput returns only when standard output reaches its end. The call
+                    // after exit collects anything still buffered.
+                    while (!P.HasExited)
+                    {
+                        ReadProcessOutput(P, Result);
+                    }
+                    ReadProcessOutput(P, Result); //Read remaining messages
+                    // Waits for the last error lines as well.
+                    P.WaitForExit();
+                    // Forced to 100 once the process has exited, whatever it last reported.
+                    Result.OperationProgress = 100;
+                    // Success rests on the exit code alone, not on the parsed output.
+                    if (P.ExitCode == 0)
+                        Result.Success = true;
+                    else
+                        Result.Success = false;
                 }
-                ReadProcessOutput(P, Result); //Read remaining messages
-                // Forced to 100 once the process has exited, whatever it last reported.
-                Result.OperationProgress = 100;
-                // Success rests on the exit code alone, not on the parsed output.
-                if (P.ExitCode == 0)
-                    Result.Success = true;
-                else
-                    Result.Success = false;
             }
 
             if (LogOutput)
@@ -193,7 +195,11 @@ namespace GARTARO.FirmwareUpdater.DBLoad.OldFWUpdaterCode
                 }
 
             }
-            string ErrLine = DBLoadProcess.StandardError.ReadLine();
+        }
+
+        private void LogErrorLine(object sender, DataReceivedEventArgs e)
+        {
+            string ErrLine = e.Data;
             if (!string.IsNullOrEmpty(ErrLine))
             {
                 Program.Log.LogLine("DBLoad Error: " + ErrLine, LogMsgType.LogMsgError);
