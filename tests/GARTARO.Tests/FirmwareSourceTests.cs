@@ -5,6 +5,7 @@ using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
 using System.Threading;
 using GARTARO.FirmwareUpdater;
 using GARTARO.FirmwareUpdater.DBLoad;
@@ -140,6 +141,11 @@ namespace GARTARO.Tests
 
 			Assert.True(Logged("Failed to add Gone to the firmware Library"));
 			Assert.DoesNotContain(Program.FirmwareLibrary.FirmwareFiles, s => s.Source.Name == "Gone");
+
+			// A secure address with a port gets a cache folder without colons.
+			int port = StandIns.FreePort();
+			Assert.Throws<WebException>(() => new FWRWebSource(Program.FirmwareLibrary, "https://127.0.0.1:" + port + "/", "Secure", Program.MaxCompatibleFWRUpdateListVersion));
+			Assert.True(Directory.Exists(Path.Combine(Program.ApplicationFolder, "Cache", "127.0.0.1_" + port)));
 		}
 
 		[Fact]
@@ -161,6 +167,8 @@ namespace GARTARO.Tests
 			FWRWebSource newer = new FWRWebSource(Program.FirmwareLibrary, url, "Copy", max);
 			Assert.True(newer.IsNewerUnsupportedVersionAvailableOnline);
 			Assert.Equal(6, newer.FirmwareSets.Count);
+			// Sources at one address are equal and hash alike, whatever their names.
+			Assert.Contains(new FWRWebSource(Program.FirmwareLibrary, url, "Other name", max), new HashSet<FWRWebSource> { first });
 
 			m_server.Stop(url);
 			FWRWebSource offline = new FWRWebSource(Program.FirmwareLibrary, url, "Copy", max);
@@ -178,6 +186,8 @@ namespace GARTARO.Tests
 			Assert.Equal(new[] { "1.3.0", "1.4.0" }, names(Camera("IX900001")));
 			Assert.Equal(new[] { "1.1.5" }, names(Camera("IX000777")));
 			Assert.Equal(new[] { "2.4.0" }, names(Camera("LS000042")));
+			// The two sets of that one package hash alike.
+			Assert.Single(new HashSet<IFirmwareSet>(Served("1.3.0")));
 
 			using (DBLoadDeviceItem back = Back())
 			{
@@ -232,6 +242,23 @@ namespace GARTARO.Tests
 			{
 				Assert.Equal("4.0 (Sys. 4.0)", sets[1].DisplayName(back));
 			}
+		}
+
+		[Fact]
+		public void FileQueuedByACompletionCallbackIsDownloadedToo()
+		{
+			IDownloadManager manager = Program.DownloadManager;
+			string folder = Path.Combine(m_server.Folder, "callback");
+			ConcurrentQueue<string> results = new ConcurrentQueue<string>();
+			manager.DownloadFileAsync(m_server.Url + "update_list.xml", Path.Combine(folder, "first.xml"), (success, message, remote, target) =>
+			{
+				results.Enqueue("first " + success);
+				manager.DownloadFileAsync(m_server.Url + "645df/645DF_2.4.0.fwr", Path.Combine(folder, "second.fwr"),
+					(secondSuccess, secondMessage, secondRemote, secondTarget) => results.Enqueue("second " + secondSuccess));
+			});
+
+			Assert.True(SpinWait.SpinUntil(() => results.Count == 2 && manager.TotalDownloadQueueSize == 0, 10000));
+			Assert.Equal(new[] { "first True", "second True" }, results);
 		}
 
 		[Fact]

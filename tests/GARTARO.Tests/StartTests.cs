@@ -131,6 +131,7 @@ namespace GARTARO.Tests
 			}, 5000));
 			Assert.Same(items[0], Program.DevicesList.Devices[0]);
 			Assert.True(items[1].IsDisposed);
+			Assert.Empty(items[1].Services());
 		}
 	}
 }

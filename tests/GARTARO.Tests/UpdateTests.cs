@@ -15,6 +15,7 @@ using GARTARO.FirmwareUpdater.Components;
 using GARTARO.FirmwareUpdater.FWRHanders;
 using GARTARO.FirmwareUpdater.Interfaces;
 using GARTARO.FirmwareUpdater.Properties;
+using GARTARO.FirmwareUpdater.UpdateProcess;
 using Ionic.Zip;
 using Xunit;
 
@@ -218,8 +219,19 @@ namespace GARTARO.Tests
 			{
 				camLoad.UpdateStarted -= started;
 			}
-			Assert.Equal(5, attempts);
+			Assert.Equal(4, attempts);
 			Assert.Equal("Main=1.2.0 FPGA=01.04.0007 Boot=2.0.0", Versions(camera));
+		}
+
+		[Fact]
+		public void ComponentFlashedWithoutATargetVersionIsNotOfferedAgain()
+		{
+			UpdateEngine engine = new UpdateEngine(new FakeDeviceItem());
+			engine.UpdateList = new List<UpdateListItem> { new UpdateListItem("Hist", Binary("hist.bin", "HIST"), "", false, false) };
+
+			engine.ItemUpdated(engine.GetNextUpdateItem(null), true);
+
+			Assert.Null(engine.GetNextUpdateItem(null));
 		}
 
 		[Fact]

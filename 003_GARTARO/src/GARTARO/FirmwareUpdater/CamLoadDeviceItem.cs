@@ -723,9 +723,9 @@ namespace GARTARO.FirmwareUpdater
                     SetUpdateEnded("Update finished");
                     return;
                 }
-	            // An item that has already been attempted 5 or more times ends the whole queue,
-	            // not just that item.
-	            if (CurrentlyUpdatedComponent.UpdateAttempts >= 5)
+	            // An item that has already been tried once and retried MAX_RETRY_COUNT times ends
+	            // the whole queue, not just that item.
+	            if (CurrentlyUpdatedComponent.UpdateAttempts > MAX_RETRY_COUNT)
                 {
                     SetUpdateEnded("Update of " + CurrentlyUpdatedComponent.ComponentName + " Failed");
                     return;
@@ -900,7 +900,11 @@ namespace GARTARO.FirmwareUpdater
 
         public IEnumerable<ICamLoadService> Services()
         {
-            return m_camLoadModel.Services;
+            lock (m_modelDataLock)
+            {
+                // After disposal, or when the model could not be read again, there is none.
+                return m_camLoadModel == null ? new List<ICamLoadService>() : m_camLoadModel.Services;
+            }
         }
 
         public IEnumerable<InDeviceComponent> FirmwareComponents

@@ -180,6 +180,10 @@ namespace GARTARO.FirmwareUpdater
             {
                 uniquePath = uniquePath.Remove(0, 7);
             }
+            else if (uniquePath.StartsWith("https://"))
+            {
+                uniquePath = uniquePath.Remove(0, 8);
+            }
 
             if (uniquePath.StartsWith("www."))
             {
@@ -194,6 +198,8 @@ namespace GARTARO.FirmwareUpdater
             {
                 uniquePath = uniquePath.Replace(c, '_');
             }
+            // A colon, as before a port, is not allowed in a folder name either.
+            uniquePath = uniquePath.Replace(':', '_');
 
             // Cuts the name so that it and the base path together stay under MAX_PATH_LENGTH. With
             // a 50-character base, a longer name keeps its first 149 characters. A base of 200

@@ -164,7 +164,8 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
         {
             if (reader.NodeType != XmlNodeType.Element || reader.Name != "release") return;
 
-            List<string> models = null;
+            // A release that names no models maps none.
+            List<string> models = new List<string>();
             string[] hwRevisions = null;
 
             // <release compatible_version="1" release_date="2010-07-14" release_notes="Release_notes.txt">
@@ -192,9 +193,14 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
                         models = reader.Value.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
                         break;
                     case "release_date":    // query date..
-                        // DateTime.TryParse writes DateTime.MinValue on failure, which overwrites
-                        // the date passed to the constructor.
-                        if (!DateTime.TryParse(reader.Value, out m_releaseDate))
+                        // DateTime.TryParse writes DateTime.MinValue on failure, so it parses into its
+                        // own variable and the date passed to the constructor stays.
+                        DateTime releaseDate;
+                        if (DateTime.TryParse(reader.Value, out releaseDate))
+                        {
+                            m_releaseDate = releaseDate;
+                        }
+                        else
                         {
                             Program.Log.LogLine(string.Format("Unable to parse Release date for {0} from {1}, Leaving {2}",
                                                               m_name, reader.Value, m_releaseDate), LogMsgType.LogMsgWarning);
@@ -304,7 +310,13 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
                         }
                         break;
                     case "date":    // query date..
-                        if (!DateTime.TryParse(reader.Value, out m_releaseDate))
+                        // Parsed into its own variable, so a bad date keeps the one given.
+                        DateTime releaseDate;
+                        if (DateTime.TryParse(reader.Value, out releaseDate))
+                        {
+                            m_releaseDate = releaseDate;
+                        }
+                        else
                         {
                             Program.Log.LogLine(string.Format("Unable to parse Release date for {0} from {1}, Leaving {2}",
                                                               m_name, reader.Value, m_releaseDate), LogMsgType.LogMsgWarning);
@@ -964,7 +976,8 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode() ^ m_fwrOriginalFile.GetHashCode();
+            // Built from the original URI alone, as Equals compares.
+            return m_fwrOriginalFile.GetHashCode();
         }
 
         #endregion

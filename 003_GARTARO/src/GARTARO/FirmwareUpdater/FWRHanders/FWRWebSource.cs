@@ -62,10 +62,12 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
             // Updatelist is critical, it needs to be downloaded for this source to be usefull
             try
             {
-                WebClient client = new WebClient();
-                // The download goes to a sibling "latest" file, so the cached list stays untouched
-                // until the new one has been validated and accepted.
-                client.DownloadFile(m_serverAdress + Resources.UPDATE_LIST_FILE_NAME, m_updateListFile + "latest");
+                using (WebClient client = new WebClient())
+                {
+                    // The download goes to a sibling "latest" file, so the cached list stays
+                    // untouched until the new one has been validated and accepted.
+                    client.DownloadFile(m_serverAdress + Resources.UPDATE_LIST_FILE_NAME, m_updateListFile + "latest");
+                }
             }
             catch (Exception e)
             {
@@ -170,44 +172,47 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
                 settings.IgnoreComments = true;
                 settings.IgnoreWhitespace = true;
 
-                XmlReader reader = XmlReader.Create(UpdateList, settings);
-                bool VersionFound = false;
-
-                while (reader.Read())
+                // Closed on every path, so the file is not left open after a bad list.
+                using (XmlReader reader = XmlReader.Create(UpdateList, settings))
                 {
-                    // Process an update list element
-                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "update_list")
+                    bool VersionFound = false;
+
+                    while (reader.Read())
                     {
-                        // Process all the attributes of the update_list element
-                        while (reader.MoveToNextAttribute())
+                        // Process an update list element
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "update_list")
                         {
-                            // Choose what to do with the attribute based on the name of the attribute
-                            if (reader.Name == "compatible_version")
+                            // Process all the attributes of the update_list element
+                            while (reader.MoveToNextAttribute())
                             {
-                                if (!int.TryParse(reader.Value, out ListVersion))
+                                // Choose what to do with the attribute based on the name of the attribute
+                                if (reader.Name == "compatible_version")
                                 {
-                                    reader.Close();
-                                    return false;
+                                    if (!int.TryParse(reader.Value, out ListVersion))
+                                    {
+                                        reader.Close();
+                                        return false;
+                                    }
+                                    VersionFound = true;
                                 }
-                                VersionFound = true;
                             }
                         }
-                    }
 
-                    // If its at the end of a update list element, continue
-                    if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "update_list")
-                    {
-                        reader.Close();
-                        if (VersionFound)
+                        // If its at the end of a update list element, continue
+                        if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "update_list")
                         {
-                            return true;
+                            reader.Close();
+                            if (VersionFound)
+                            {
+                                return true;
+                            }
+                            return false;
                         }
-                        return false;
                     }
-                }
 
-                // THIS EOF SHOULD NEVER BE REACHED, if it is, something went wrong.
-                return false;
+                    // THIS EOF SHOULD NEVER BE REACHED, if it is, something went wrong.
+                    return false;
+                }
             }
             catch
             {
@@ -220,7 +225,7 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
             if (!File.Exists(m_updateListFile))
                 return;
 
-            // Only XmlException is swallowed, keeping whatever sets were added before the
+            // Only XmlException is caught and logged, keeping whatever sets were added before the
             // corruption. The Exception thrown for a non-numeric compatible_version propagates out
             // of the constructor.
             try
@@ -229,68 +234,72 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
                 settings.IgnoreComments = true;
                 settings.IgnoreWhitespace = true;
 
-                XmlReader reader = XmlReader.Create(m_updateListFile, settings);
-
-                while (reader.Read())
+                // Closed on every path, so a corrupt list does not stay open.
+                using (XmlReader reader = XmlReader.Create(m_updateListFile, settings))
                 {
-                    // Process an update list element
-                    if (reader.NodeType == XmlNodeType.Element && reader.Name == "update_list")
+                    while (reader.Read())
                     {
-                        // Process all the attributes of the update_list element
-                        while (reader.MoveToNextAttribute())
+                        // Process an update list element
+                        if (reader.NodeType == XmlNodeType.Element && reader.Name == "update_list")
                         {
-                            // Choose what to do with the attribute based on the name of the attribute
-                            switch (reader.Name)
+                            // Process all the attributes of the update_list element
+                            while (reader.MoveToNextAttribute())
                             {
-                                case "compatible_version":
-                                    // On failure TryParse sets m_compatibleVersion to 0, so the
-                                    // logged "Leaving" value is 0.
-                                    if (!int.TryParse(reader.Value, out m_compatibleVersion))
-                                    {
-                                        Program.Log.LogLine(string.Format("Unable to parse Compatible version property for {0} from {1}, Leaving {2}", m_name, reader.Value, m_compatibleVersion),
-                                            LogMsgType.LogMsgWarning, false);
+                                // Choose what to do with the attribute based on the name of the attribute
+                                switch (reader.Name)
+                                {
+                                    case "compatible_version":
+                                        // On failure TryParse sets m_compatibleVersion to 0, so the
+                                        // logged "Leaving" value is 0.
+                                        if (!int.TryParse(reader.Value, out m_compatibleVersion))
+                                        {
+                                            Program.Log.LogLine(string.Format("Unable to parse Compatible version property for {0} from {1}, Leaving {2}", m_name, reader.Value, m_compatibleVersion),
+                                                LogMsgType.LogMsgWarning, false);
 
-                                        reader.Close();
-                                        throw new Exception(string.Format("Unable to read compatible version from {0} update list.", m_name));
-                                    }
-                                    break;
-                                case "last_updated":
-                                    // On failure m_lastListUpdate becomes DateTime.MinValue, and
-                                    // parsing continues.
-                                    if (!DateTime.TryParse(reader.Value, out m_lastListUpdate))
-                                    {
-                                        Program.Log.LogLine(string.Format("Unable to parse Last list update date for {0} from {1}, Leaving {2}", m_name, reader.Value, m_lastListUpdate),
+                                            reader.Close();
+                                            throw new Exception(string.Format("Unable to read compatible version from {0} update list.", m_name));
+                                        }
+                                        break;
+                                    case "last_updated":
+                                        // On failure m_lastListUpdate becomes DateTime.MinValue, and
+                                        // parsing continues.
+                                        if (!DateTime.TryParse(reader.Value, out m_lastListUpdate))
+                                        {
+                                            Program.Log.LogLine(string.Format("Unable to parse Last list update date for {0} from {1}, Leaving {2}", m_name, reader.Value, m_lastListUpdate),
+                                                LogMsgType.LogMsgWarning, false);
+                                        }
+                                        break;
+                                    default:
+                                        Program.Log.LogLine(string.Format("Unknown attribute <update_list {0}={1}>, while processing {2}", reader.Name, reader.Value, m_name),
                                             LogMsgType.LogMsgWarning, false);
-                                    }
-                                    break;
-                                default:
-                                    Program.Log.LogLine(string.Format("Unknown attribute <update_list {0}={1}>, while processing {2}", reader.Name, reader.Value, m_name),
-                                        LogMsgType.LogMsgWarning, false);
-                                    break;
+                                        break;
+                                }
                             }
-                        }
 
-                        // Process all the elements in an update list element
-                        while (reader.Read())
-                        {
-                            // Check for the end of the update_list elm
-                            if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "update_list")
-                                break;
-
-                            // Process as a family element?
-                            if (reader.NodeType == XmlNodeType.Element && reader.Name == "family")
+                            // Process all the elements in an update list element
+                            while (reader.Read())
                             {
-                                ProcessFamilyElement(reader);
+                                // Check for the end of the update_list elm
+                                if (reader.NodeType == XmlNodeType.EndElement && reader.Name == "update_list")
+                                    break;
+
+                                // Process as a family element?
+                                if (reader.NodeType == XmlNodeType.Element && reader.Name == "family")
+                                {
+                                    ProcessFamilyElement(reader);
+                                }
                             }
                         }
                     }
-                }
 
-                reader.Close();
+                    reader.Close();
+                }
             }
-            catch (XmlException)
+            catch (XmlException e)
             {
                 // Update list xml is corrupt. 
+                Program.Log.LogLine("Update list of " + m_name + " is corrupt, its firmware list may be incomplete", LogMsgType.LogMsgWarning);
+                Program.Log.LogLine(e);
             }
         }
         private void ProcessFamilyElement(XmlReader reader)
@@ -389,10 +398,9 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
                 (reader.NodeType != XmlNodeType.Element || reader.Name != "fwr_file"))
                 return;
 
-            // A missing release_date leaves today's date. An unparseable one leaves
-            // DateTime.MinValue, because TryParse overwrites the out value on failure, and that is
-            // the value the log shows.
+            // A missing or unparseable release_date leaves today's date, which the log shows.
             DateTime releaseDate = DateTime.Today;
+            DateTime parsedDate;
             string version = string.Empty;
 
             // Process all the attributes of the fwr_file element
@@ -405,7 +413,12 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
                         version = reader.Value;
                         break;
                     case "release_date":
-                        if (!DateTime.TryParse(reader.Value, out releaseDate))
+                        // TryParse writes DateTime.MinValue on failure, so it parses into its own variable.
+                        if (DateTime.TryParse(reader.Value, out parsedDate))
+                        {
+                            releaseDate = parsedDate;
+                        }
+                        else
                         {
                             Program.Log.LogLine(string.Format("Unable to parse Release date for {0} from {1}, Leaving {2}", m_name, reader.Value, releaseDate),
                                 LogMsgType.LogMsgWarning, false);
@@ -566,7 +579,8 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
         }
         public override int GetHashCode()
         {
-            return Name.GetHashCode() ^ Path.GetHashCode();
+            // Built from the address alone, ignoring case as Equals does.
+            return StringComparer.CurrentCultureIgnoreCase.GetHashCode(m_serverAdress);
         }
         #endregion
     }

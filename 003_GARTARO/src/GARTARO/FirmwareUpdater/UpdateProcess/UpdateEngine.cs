@@ -281,10 +281,9 @@ namespace GARTARO.FirmwareUpdater.UpdateProcess
                 //and it was updated - item.ComponentTargetVersion == m_parentDevice.GetComponentVersion( item.ComponentName )
                 //Empty must skip, it will keep failing all the time
                 //If non empty that means it was updated and component will be skipped
-                if (item.Skip && !String.IsNullOrEmpty(GetVersionInDevice(item.ComponentName)))
+                if (item.Skip)
                 {
-                    // A skipped item whose component is missing from the device, or reported with
-                    // an empty version, is not caught here and is returned below.
+                    // Either way the item is done, so it is not returned again.
                     item.Progress = 100;
                     continue;
                 }

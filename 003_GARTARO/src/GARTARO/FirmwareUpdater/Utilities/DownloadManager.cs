@@ -162,8 +162,12 @@ namespace GARTARO.FirmwareUpdater.Utilities
 					// Throws InvalidOperationException when the queue is empty, which is the
 					// end-of-batch path below.
 					item = m_downloadsQueue.Peek();
-					m_webClient.DownloadFileAsync(new Uri(item.RemoteFile), item.TargetFile, item);
-					StatusMessage = "Downloading file";
+					// A file queued from a completion callback may already have started the head.
+					if (!m_webClient.IsBusy)
+					{
+						m_webClient.DownloadFileAsync(new Uri(item.RemoteFile), item.TargetFile, item);
+						StatusMessage = "Downloading file";
+					}
 				}
 				catch (InvalidOperationException)
 				{
@@ -203,10 +207,12 @@ namespace GARTARO.FirmwareUpdater.Utilities
 		void RecalculateProgress()
 		{
 			int progress = 0;
-			int jobcount = m_downloadsQueue.Count;
+			int jobcount;
 			
 			lock (m_downloadsQueue)
 			{
+				// Counted under the lock, with the items summed below.
+				jobcount = m_downloadsQueue.Count;
 				foreach (DownloadItem item in m_downloadsQueue)
 				{
 					progress += item.Progress;
@@ -270,8 +276,10 @@ namespace GARTARO.FirmwareUpdater.Utilities
 		{
 			try
 			{
-				WebClient client = new WebClient();
-				client.DownloadFile(RemoteFileName, TargetFileName);
+				using (WebClient client = new WebClient())
+				{
+					client.DownloadFile(RemoteFileName, TargetFileName);
+				}
 				return true;
 			}
 			catch (Exception ex)
