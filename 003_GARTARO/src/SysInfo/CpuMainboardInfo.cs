@@ -250,6 +250,11 @@ namespace SysInfo
                     rtnCores = 0;
                 }
             }
+
+            if (objMOS != null)
+            {
+                objMOS.Dispose();
+            }
             return rtnCores;
         }
 
@@ -272,6 +277,11 @@ namespace SysInfo
                 {
                     rtnCores = 0;
                 }
+            }
+
+            if (objMOS != null)
+            {
+                objMOS.Dispose();
             }
             return rtnCores;
         }

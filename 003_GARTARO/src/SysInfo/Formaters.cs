@@ -50,7 +50,7 @@ namespace SysInfo
         }
 
         /// <summary>
-        /// The GHz threshold is decimal. For example, 2.4e9 gives "2.40 GHz" and 8e8 gives "800.00
+        /// The thresholds are decimal. For example, 2.4e9 gives "2.40 GHz" and 8e8 gives "800.00
         /// MHz". Negative input gives an empty string.
         /// </summary>
         public static string FormatHertz(double hertz)
@@ -61,17 +61,17 @@ namespace SysInfo
                 num = (double)(hertz / 1000000000);
                 return string.Format("{0:N2}", num) + " GHz";
             }
-            else if (hertz >= 1048576 & hertz <= (1024 * 1024 * 1024 - 1)) //MHz 
+            else if (hertz >= 1000000 & hertz <= (1000 * 1000 * 1000 - 1)) //MHz 
             {
                 num = (double)(hertz / 1000000);
                 return string.Format("{0:N2}", num) + " MHz";
             }
-            else if (hertz >= 1024 & hertz <= (1024 * 1024 - 1)) //KHz 
+            else if (hertz >= 1000 & hertz <= (1000 * 1000 - 1)) //KHz 
             {
                 num = (double)(hertz / 1000);
                 return string.Format("{0:N2}", num) + " KHz";
             }
-            else if (hertz >= 0 & hertz <= 1023) //Hz 
+            else if (hertz >= 0 & hertz <= 999) //Hz 
             {
                 num = (double)(hertz);
                 return string.Format("{0:N0}", num) + " Hz";

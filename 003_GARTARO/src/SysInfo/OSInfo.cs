@@ -350,8 +350,11 @@ namespace SysInfo
 
             try
             {
-                RegistryKey regKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion", false);
-                byte[] digitalProductId = (byte[])regKey.GetValue("DigitalProductID");
+                byte[] digitalProductId;
+                using (RegistryKey regKey = Registry.LocalMachine.OpenSubKey("Software\\Microsoft\\Windows NT\\CurrentVersion", false))
+                {
+                    digitalProductId = (byte[])regKey.GetValue("DigitalProductID");
+                }
 
                 if (digitalProductId != null)
                 {
@@ -414,19 +417,20 @@ namespace SysInfo
                 Int32 minutes;
                 Int32 seconds;
                 Int32 ms;
-                Int32 tickCount;
+                UInt32 tickCount;
 
                 System.String strDays = "";
                 System.String strHours = "";
                 System.String strMinutes = "";
                 System.String strSeconds = "";
 
-                tickCount = Environment.TickCount;
+                // Read unsigned: the signed count turns negative after about 25 days up.
+                tickCount = unchecked((UInt32)Environment.TickCount);
 
                 do
                 {
-                    days = tickCount / 86400000;
-                    ms = tickCount % 86400000;
+                    days = (Int32)(tickCount / 86400000);
+                    ms = (Int32)(tickCount % 86400000);
                 } while (ms > 86400000);
 
                 do

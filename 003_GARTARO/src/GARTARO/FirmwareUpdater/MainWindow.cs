@@ -680,14 +680,17 @@ namespace GARTARO.FirmwareUpdater
         }
 
         /// <summary>
-        /// Runs on every change to a nonzero queue size, so the start time is reset on each such
-        /// change. The timer is started before the label is refreshed so that the label becomes
-        /// visible.
+        /// Runs on every change to a nonzero queue size; the start time is set only when the timer
+        /// is not running yet, so it counts from the first queued file. The timer is started
+        /// before the label is refreshed so that the label becomes visible.
         /// </summary>
         private void SetUpDownloadStarted()
         {
+          if (!m_timerDownloads.Enabled)
+          {
+            m_downloadStartTime = DateTime.Now;
+          }
           m_timerDownloads.Start();
-          m_downloadStartTime = DateTime.Now;
           SetUpDownloadStatusMessage(m_labelDownloadStatus);
           SetUpDownloadProgressBar(m_progressBarDownloads);
           SetUpDownloadTimer(m_labelDownloadsTime, m_timerDownloads);

@@ -745,7 +745,7 @@ namespace GARTARO.FirmwareUpdater.Components
 				{
 					e.Graphics.DrawString( "No firmware available",
 						m_comBoxSelectedFirmware.Font,
-						new SolidBrush( e.ForeColor ), new RectangleF( e.Bounds.X + 2.0f * e.Bounds.Height, 
+						brush, new RectangleF( e.Bounds.X + 2.0f * e.Bounds.Height, 
 						e.Bounds.Y, e.Bounds.Width, e.Bounds.Height ) );
 				}
 				else
@@ -755,7 +755,7 @@ namespace GARTARO.FirmwareUpdater.Components
 					{
 						e.Graphics.DrawString( "Unsupported content",
 							m_comBoxSelectedFirmware.Font,
-							new SolidBrush( e.ForeColor ), new RectangleF( e.Bounds.X + 2.0f * e.Bounds.Height,
+							brush, new RectangleF( e.Bounds.X + 2.0f * e.Bounds.Height,
 							e.Bounds.Y, e.Bounds.Width, e.Bounds.Height ) );
 					}
 					else
@@ -804,7 +804,7 @@ namespace GARTARO.FirmwareUpdater.Components
 							// A name that does not fit keeps the fitted length, with its last
 							// three fitted characters replaced by an ellipsis.
 							if( charactersFitted < numberText.Length )
-								numberText = numberText.Substring( 0, charactersFitted - 3 ) + "...";
+								numberText = numberText.Substring( 0, Math.Max( 0, charactersFitted - 3 ) ) + "...";
 
 							numberRect.Height = releaseSize.Height;
 							// Centers the text vertically. A row 21 high with text 13 high places
@@ -824,7 +824,7 @@ namespace GARTARO.FirmwareUpdater.Components
 								releaseRect.Size, StringFormat.GenericDefault, out charactersFitted, out linesFilled );
 
 							if( charactersFitted < releaseText.Length )
-								releaseText = releaseText.Substring( 0, charactersFitted - 3 ) + "...)";
+								releaseText = releaseText.Substring( 0, Math.Max( 0, charactersFitted - 3 ) ) + "...)";
 
 							releaseRect.Height = releaseSize.Height;
 							releaseRect.Y = e.Bounds.Y + ( e.Bounds.Height - releaseSize.Height ) / 2.0f;

@@ -445,13 +445,25 @@ namespace GARTARO.FirmwareUpdater.Components
 
     /// <summary>
     /// Disposing a control removes it from its parent's Controls, so index 0 always points at the
-    /// next remaining control and the loop ends.
+    /// next remaining control and the loop ends. The labels' own fonts and the icons' resource
+    /// bitmaps are not disposed with their controls, so they go here as well.
     /// </summary>
     private void ClearTableLayoutPanelControls(TableLayoutPanel panel)
     {
       while (panel.Controls.Count > 0)
       {
-        panel.Controls[0].Dispose();
+        Control control = panel.Controls[0];
+        Font font = (control is Label) ? control.Font : null;
+        Image image = (control is PictureBox) ? ((PictureBox)control).Image : null;
+        control.Dispose();
+        if (font != null)
+        {
+          font.Dispose();
+        }
+        if (image != null)
+        {
+          image.Dispose();
+        }
       }
     }
 
@@ -464,6 +476,13 @@ namespace GARTARO.FirmwareUpdater.Components
       if (disposing && (components != null))
       {
         components.Dispose();
+      }
+      if (disposing)
+      {
+        // Dispose suppresses the finalizer, which would otherwise free the brushes.
+        m_HeaderRowBrush.Dispose();
+        m_OddRowBrush.Dispose();
+        m_EvenRowBrush.Dispose();
       }
       base.Dispose(disposing);
     }

@@ -78,16 +78,19 @@ namespace GARTARO.FirmwareUpdater.CrashHandlers
 			r.Method = "POST";
 			r.ContentType = "application/x-www-form-urlencoded";
 
-			var stream = new StreamWriter(r.GetRequestStream(), new UTF8Encoding());
-			WriteXmlReport(stream);
 			// The request body must be complete before GetResponse is called.
-			stream.Close();
-			HttpWebResponse response = (HttpWebResponse)r.GetResponse();
-			if (response.StatusCode != HttpStatusCode.OK)
+			using (var stream = new StreamWriter(r.GetRequestStream(), new UTF8Encoding()))
 			{
-				throw new Exception(String.Format(
-					"Error. The feedback server returned: {0} - {1}",
-					response.StatusCode, response.StatusDescription));
+				WriteXmlReport(stream);
+			}
+			using (HttpWebResponse response = (HttpWebResponse)r.GetResponse())
+			{
+				if (response.StatusCode != HttpStatusCode.OK)
+				{
+					throw new Exception(String.Format(
+						"Error. The feedback server returned: {0} - {1}",
+						response.StatusCode, response.StatusDescription));
+				}
 			}
 		}
 

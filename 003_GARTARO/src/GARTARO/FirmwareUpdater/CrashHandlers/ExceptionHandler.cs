@@ -121,7 +121,8 @@ namespace GARTARO.FirmwareUpdater.CrashHandlers
             string message = Resources.ERROR_MISSING_FILES_REINSTALL;
 
             //If the DLL is referenced, we can help the user a bit better about the problem
-            if (fnfe.FileName.StartsWith("WindowsBase"))
+            // An exception made with only a message has no file name.
+            if (fnfe.FileName != null && fnfe.FileName.StartsWith("WindowsBase"))
             {
                 // A missing WindowsBase gets this text instead of the reinstall advice.
                 message = Resources.ERROR_MISSING_DOTNET_3;

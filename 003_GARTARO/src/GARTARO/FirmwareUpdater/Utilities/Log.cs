@@ -84,6 +84,8 @@ namespace GARTARO.FirmwareUpdater.Utilities
 				// before Dispose get written.
 				if (1 == WaitHandle.WaitAny(waitHandles))
 					run = false;
+				// Reset before the queue is drained, so a line queued while draining sets it again.
+				m_eventNewLine.Reset();
 
 				while (m_logQueue.Count > 0)
 				{
@@ -154,7 +156,6 @@ namespace GARTARO.FirmwareUpdater.Utilities
 					}
 				
 				}
-				m_eventNewLine.Reset();
 			} while (run);
 		}
 
