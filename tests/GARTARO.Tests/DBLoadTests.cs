@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Diagnostics;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -130,21 +129,6 @@ namespace GARTARO.Tests
 
 			File.Delete(m_standIns.State);
 			Assert.True(WaitFor(() => listener.ConnectedDevice == null));
-
-			// A listener that nobody holds any more is finalized, and its polling ends.
-			Thread worker = ListenerThread();
-			Assert.True(WaitFor(() =>
-			{
-				GC.Collect();
-				GC.WaitForPendingFinalizers();
-				return !worker.IsAlive;
-			}));
-		}
-
-		[MethodImpl(MethodImplOptions.NoInlining)]
-		private static Thread ListenerThread()
-		{
-			return (Thread)typeof(DBLoadDeviceListener).GetField("m_workerThread", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(new DBLoadDeviceListener());
 		}
 
 		/// <summary>

@@ -11,6 +11,10 @@ namespace GARTARO.Tests
 		private static string Run(string[] args, out int exitCode)
 		{
 			MethodInfo main = typeof(GARTARO.DPInstWrapper.Program).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static);
+			// Finalizers of the objects earlier tests left behind write to the console; they run
+			// before the console is captured.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			TextWriter previous = Console.Out;
 			StringWriter output = new StringWriter();
 			Console.SetOut(output);
