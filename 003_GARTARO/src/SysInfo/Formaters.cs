@@ -12,6 +12,7 @@ namespace SysInfo
             {
                 return "yes";
             }
+            else
             {
                 return "no";
             }
@@ -26,24 +27,25 @@ namespace SysInfo
             double num = 0;
             if (bytes >= 1024 * 1024 * 1024) //GB
             {
-                num = (double)(bytes / 1024 / 1024 / 1024);
+                num = bytes / 1024 / 1024 / 1024;
                 return string.Format("{0:N2}", num) + " GB";
             }
             else if (bytes >= 1048576 & bytes <= (1024 * 1024 * 1024 - 1)) //MB 
             {
-                num = (double)(bytes / 1024 / 1024);
+                num = bytes / 1024 / 1024;
                 return string.Format("{0:N0}", num) + " MB";
             }
             else if (bytes >= 1024 & bytes <= (1024 * 1024 - 1)) //KB 
             {
-                num = (double)(bytes / 1024);
+                num = bytes / 1024;
                 return string.Format("{0:N0}", num) + " KB";
             }
             else if (bytes >= 0 & bytes <= 1023) //bytes 
             {
-                num = (double)(bytes);
+                num = bytes;
                 return string.Format("{0:N0}", num) + " bytes";
             }
+            else
             {
                 return string.Empty;
             }
@@ -58,24 +60,25 @@ namespace SysInfo
             double num = 0;
             if (hertz >= 1000000000) //GHz
             {
-                num = (double)(hertz / 1000000000);
+                num = hertz / 1000000000;
                 return string.Format("{0:N2}", num) + " GHz";
             }
             else if (hertz >= 1000000 & hertz <= (1000 * 1000 * 1000 - 1)) //MHz 
             {
-                num = (double)(hertz / 1000000);
+                num = hertz / 1000000;
                 return string.Format("{0:N2}", num) + " MHz";
             }
             else if (hertz >= 1000 & hertz <= (1000 * 1000 - 1)) //KHz 
             {
-                num = (double)(hertz / 1000);
+                num = hertz / 1000;
                 return string.Format("{0:N2}", num) + " KHz";
             }
             else if (hertz >= 0 & hertz <= 999) //Hz 
             {
-                num = (double)(hertz);
+                num = hertz;
                 return string.Format("{0:N0}", num) + " Hz";
             }
+            else
             {
                 return string.Empty;
             }

@@ -363,7 +363,7 @@ namespace SysInfo
 
                     // There are 24 symbols, so each outer pass yields one base-24 digit of the
                     // 15-byte number.
-                    String keyOffset = "BCDFGHJKMPQRTVWXY2346789";
+                    String keyChars = "BCDFGHJKMPQRTVWXY2346789";
                     for (int i = 24; i >= 0; i--)
                     {
                         Int16 keyPart = 0;
@@ -380,7 +380,7 @@ namespace SysInfo
                             keyPart = System.Convert.ToInt16(keyPart % 24);
                         }
                         // Digits come out least significant first, so each one is prepended.
-                        rtnString = keyOffset.Substring(keyPart, 1) + rtnString;
+                        rtnString = keyChars.Substring(keyPart, 1) + rtnString;
                     }
 
                     // Inserting at 20, 15, 10 and then 5 keeps the earlier positions valid, so 25

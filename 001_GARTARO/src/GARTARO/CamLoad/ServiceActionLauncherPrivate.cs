@@ -30,7 +30,7 @@ namespace GARTARO.CamLoad
 				// The native contents are destroyed first, then the block itself is deleted;
 				// reversing the order would destroy through a freed pointer.
 				NativeModule.DestroyActionParams(actionParams);
-				NativeModule.Delete((void*)actionParams);
+				NativeModule.Delete(actionParams);
 				this.m_ActionParams = null;
 			}
 			callParams = this.m_CallParams;
@@ -39,7 +39,7 @@ namespace GARTARO.CamLoad
 				// The call-params block is destroyed through its std.TypedParams view before its
 				// memory is deleted.
 				NativeModule.DestroyTypedParams((std.TypedParams*)callParams);
-				NativeModule.Delete((void*)callParams);
+				NativeModule.Delete(callParams);
 				this.m_CallParams = null;
 			}
 			// The pointer fields are reset to null above, so a second call frees nothing again.
