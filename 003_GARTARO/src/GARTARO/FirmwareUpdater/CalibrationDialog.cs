@@ -155,9 +155,9 @@ namespace GARTARO.FirmwareUpdater
                 // itself.
                 if (value.Length > 27)
                 {
-                    string local = backupPath.Substring(0, 6);
-                    local += " ... " + backupPath.Substring(backupPath.Length - 20, 20);
-                    BackupLink.Text = local;
+                    string shortenedPath = backupPath.Substring(0, 6);
+                    shortenedPath += " ... " + backupPath.Substring(backupPath.Length - 20, 20);
+                    BackupLink.Text = shortenedPath;
                 }
                 else
                 {

@@ -69,15 +69,15 @@ namespace GARTARO.FirmwareUpdater.DBLoad
       }
       set
       {
-        DBLoadResult Result = LastScanResult;
+        DBLoadResult previousResult = LastScanResult;
         m_lastScanResult = value;
-        if (null == m_lastScanResult && null == Result)
+        if (null == m_lastScanResult && null == previousResult)
           return;
 
         // Fires only when the result changes, including between null and non-null. BeginInvoke
         // queues the event rather than waiting on the dispatcher thread.
-        if (!((null == m_lastScanResult) ? (null == Result) :
-          m_lastScanResult.Equals(Result)) && PropertyChanged != null)
+        if (!((null == m_lastScanResult) ? (null == previousResult) :
+          m_lastScanResult.Equals(previousResult)) && PropertyChanged != null)
           m_eventDispatcher.BeginInvoke(PropertyChanged, this, new PropertyChangedEventArgs("ConnectedDevice"));
       }
     }

@@ -390,7 +390,7 @@ namespace GARTARO.FirmwareUpdater.DBLoad.OldFWUpdaterCode
                 // versions compare ignoring case, and two empty configs match.
                 foreach (var thisVersion in this.m_firmwareVersions)
                 {
-                    var compoundVersionBufferMatch = false;
+                    var typeFound = false;
 
                     foreach (var otherVersion in other.m_firmwareVersions)
                     {
@@ -400,12 +400,12 @@ namespace GARTARO.FirmwareUpdater.DBLoad.OldFWUpdaterCode
                             {
                                 return false;
                             }
-                            compoundVersionBufferMatch = true;
+                            typeFound = true;
                             break;
                         }
                     }
 
-                    if (!compoundVersionBufferMatch)
+                    if (!typeFound)
                     {
                         return false;
                     }
@@ -491,12 +491,12 @@ namespace GARTARO.FirmwareUpdater.DBLoad.OldFWUpdaterCode
             match = Progress.Match(outputLine);
             if (match.Success)
             {
-                int x = 0;
+                int percent = 0;
                 // An empty digit group fails TryParse and leaves the previous progress; the value
                 // is stored as reported, not clamped to 0..100.
-                if (int.TryParse(match.Groups["percent"].Value, out x))
+                if (int.TryParse(match.Groups["percent"].Value, out percent))
                 {
-                    this.OperationProgress = x;
+                    this.OperationProgress = percent;
                 }
                 this.LogDBLoadOutputLine(outputLine);
                 return;

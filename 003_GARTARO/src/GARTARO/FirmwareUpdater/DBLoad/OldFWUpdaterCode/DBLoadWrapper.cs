@@ -233,7 +233,7 @@ namespace GARTARO.FirmwareUpdater.DBLoad.OldFWUpdaterCode
             f
         }
 
-        private DBUpVersion.VersionLetter Letter;
+        private VersionLetter Letter;
         private int first,
                     second,
                     third,
