@@ -50,9 +50,9 @@ namespace GARTARO.FirmwareUpdater.FWRHanders {
         /// picked. If no file matches it throws, so call IsCompatibleWith first to avoid the
         /// exception.
         /// </summary>
-        public string GetCompatibleBinary(IDeviceItem d) {
+        public string GetCompatibleBinary(IDeviceItem device) {
             foreach (FWRFirmwareFile fwr in m_files)
-                if (fwr.IsCompatible(d)) return fwr.File;
+                if (fwr.IsCompatible(device)) return fwr.File;
             throw new UnsupportedDeviceException();
         }
 

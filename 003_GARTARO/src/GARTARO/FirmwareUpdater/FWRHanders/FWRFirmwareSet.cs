@@ -236,16 +236,16 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
                 // all of them must change together.
                 if ((m_isSystemPack && 1 < m_compatibleVersion) || (!m_isSystemPack && 4 < m_compatibleVersion))
                 {
-                    var tmp = model;
+                    var hexDigits = model;
 
                     // Only a lowercase "0x" prefix is removed, because NumberStyles.HexNumber does
                     // not accept a prefix. For example, "0x1A" becomes "1A" and parses to 26.
-                    if (tmp.Length > 1 && tmp[0] == '0' && tmp[1] == 'x') {
-                        tmp = tmp.Substring(2, tmp.Length - 2);
+                    if (hexDigits.Length > 1 && hexDigits[0] == '0' && hexDigits[1] == 'x') {
+                        hexDigits = hexDigits.Substring(2, hexDigits.Length - 2);
                     }
 
                     uint modelId;
-                    if (uint.TryParse(tmp.ToString(), NumberStyles.HexNumber, null, out modelId))
+                    if (uint.TryParse(hexDigits, NumberStyles.HexNumber, null, out modelId))
                     {
                         m_modelId2VersionAndHwRevision.Add(modelId, vhw);
                     }
@@ -363,9 +363,7 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
 
             while (reader.MoveToNextAttribute())
             {
-                var name = reader.Name;
-
-                switch (name)
+                switch (reader.Name)
                 {
                     // On this element a "firmware_package" attribute is read as a list of model
                     // names.
@@ -412,14 +410,14 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
             if (modelIds != null) {
                 var vhw = new VersionAndHwRevision(version, hwRevisions);
                 foreach (var modelId in modelIds) {
-                    var tmp = modelId;
+                    var hexDigits = modelId;
 
-                    if (tmp.Length > 1 && tmp[0] == '0' && tmp[1] == 'x') {
-                        tmp = tmp.Substring(2, tmp.Length - 2);
+                    if (hexDigits.Length > 1 && hexDigits[0] == '0' && hexDigits[1] == 'x') {
+                        hexDigits = hexDigits.Substring(2, hexDigits.Length - 2);
                     }
 
                     uint mid;
-                    if (uint.TryParse(tmp.ToString(), NumberStyles.HexNumber, null, out mid))
+                    if (uint.TryParse(hexDigits, NumberStyles.HexNumber, null, out mid))
                     {
                         m_modelId2VersionAndHwRevision.Add(mid, vhw);
                     }

@@ -317,8 +317,7 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
             while (reader.MoveToNextAttribute())
             {
                 // Choose what to do with the attribute based on the name of the attribute
-                string attrName = reader.Name;
-                switch (attrName)
+                switch (reader.Name)
                 {
                     case "models":
                         // Models attribute - a comma delimetered list of models belonging to a family
@@ -481,7 +480,7 @@ namespace GARTARO.FirmwareUpdater.FWRHanders
             {
                 // return a copy of the List as an ICollection.
                 List<IFirmwareSet> VolatileCopy = new List<IFirmwareSet>(m_firmwares.ToArray());
-                return VolatileCopy as System.Collections.Generic.ICollection<IFirmwareSet>;
+                return VolatileCopy;
             }
         }
 

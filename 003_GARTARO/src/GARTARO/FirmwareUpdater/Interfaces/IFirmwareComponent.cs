@@ -11,7 +11,7 @@ namespace GARTARO.FirmwareUpdater.Interfaces
 
         bool HasAlert { get; }
 
-        string GetCompatibleBinary(IDeviceItem d);
+        string GetCompatibleBinary(IDeviceItem device);
 
         string GetVersion(IDeviceItem device);
     }

@@ -87,7 +87,7 @@ namespace GARTARO.FirmwareUpdater.UpdateProcess
                 // decided by GetNextUpdateItemPriv, which sets Progress back to 0 when it returns
                 // an item.
                 item.Progress = 100;
-                item.UpdateAttempts= 1 + item.UpdateAttempts;
+                item.UpdateAttempts++;
                 // Read by the TC35xx rule in GetNextUpdateItemPriv. It starts false, so an item
                 // never attempted counts as failed there.
                 item.LastUpdateResult = success;
