@@ -33,7 +33,7 @@ namespace GARTARO.FirmwareUpdater
 
         private readonly ICamLoad m_camLoad;
         private readonly uint m_camLoadDeviceId;
-        private readonly uint m_camLoadModelId;
+        private readonly uint m_camLoadModelIndex;
         private readonly List<InDeviceComponent> m_firmwareComponents;
 
         /// <summary>
@@ -87,7 +87,7 @@ namespace GARTARO.FirmwareUpdater
         public CamLoadDeviceItem(ICamLoadModel model)
         {
             IsDisposed = false;
-            m_camLoadModelId = model.Index;
+            m_camLoadModelIndex = model.Index;
             m_camLoadDeviceId = model.ParentDevice.Id;
             m_camLoadModel = model;
             m_camLoad = m_camLoadModel.ParentCamLoad;
@@ -485,7 +485,7 @@ namespace GARTARO.FirmwareUpdater
                 {
                     try
                     {
-                        model = m_camLoad.GetModel(m_camLoadDeviceId, m_camLoadModelId);
+                        model = m_camLoad.GetModel(m_camLoadDeviceId, m_camLoadModelIndex);
                     }
                     catch (CamLoadException)
                     {
@@ -746,7 +746,7 @@ namespace GARTARO.FirmwareUpdater
                 {
                     m_camLoad.UpdateFirmwarePackage(CurrentlyUpdatedComponent.Binary,
                                                     m_camLoadDeviceId,
-                                                    m_camLoadModelId);
+                                                    m_camLoadModelIndex);
                 }
                 else
                 {
@@ -894,7 +894,7 @@ namespace GARTARO.FirmwareUpdater
 
         private uint ModelIndex
         {
-            get { return m_camLoadModelId; }
+            get { return m_camLoadModelIndex; }
         }
 
 
@@ -989,7 +989,7 @@ namespace GARTARO.FirmwareUpdater
             string serial = (serialNumber ?? string.Empty).ToUpperInvariant();
             try
             {
-                m_camLoad.UpgradeSerialNumber(m_camLoadDeviceId, m_camLoadModelId, serial);
+                m_camLoad.UpgradeSerialNumber(m_camLoadDeviceId, m_camLoadModelIndex, serial);
             }
             catch (CamLoadException ex)
             {
@@ -1004,7 +1004,7 @@ namespace GARTARO.FirmwareUpdater
             string serial = (serialNumber ?? string.Empty).ToUpperInvariant();
             try
             {
-                return m_camLoad.IsSerialNumberValid(m_camLoadDeviceId, m_camLoadModelId, serial);
+                return m_camLoad.IsSerialNumberValid(m_camLoadDeviceId, m_camLoadModelIndex, serial);
             }
             catch
             {
@@ -1151,7 +1151,7 @@ namespace GARTARO.FirmwareUpdater
                         return false;
                     }
                 }
-                if ((item.m_camLoadDeviceId == m_camLoadDeviceId) && (item.m_camLoadModelId == m_camLoadModelId))
+                if ((item.m_camLoadDeviceId == m_camLoadDeviceId) && (item.m_camLoadModelIndex == m_camLoadModelIndex))
                 {
                     return true;
                 }
@@ -1174,7 +1174,7 @@ namespace GARTARO.FirmwareUpdater
         {
             // Built from the same device/model pair as item equality. For example, device 7 and
             // model 2 give the hash of "DevID:7ModId:2".
-            return ("DevID:" + m_camLoadDeviceId + "ModId:" + m_camLoadModelId).GetHashCode();
+            return ("DevID:" + m_camLoadDeviceId + "ModId:" + m_camLoadModelIndex).GetHashCode();
         }
 
         #region IEquatable<IDeviceItem> Members
@@ -1201,7 +1201,7 @@ namespace GARTARO.FirmwareUpdater
                     Program.Log.LogLine("Using disposed device for comparison", LogMsgType.LogMsgWarning, false);
                     return false;
                 }
-                if ((item.m_camLoadDeviceId == m_camLoadDeviceId) && (item.m_camLoadModelId == m_camLoadModelId))
+                if ((item.m_camLoadDeviceId == m_camLoadDeviceId) && (item.m_camLoadModelIndex == m_camLoadModelIndex))
                 {
                     return true;
                 }

@@ -94,7 +94,7 @@ namespace GARTARO.FirmwareUpdater
                 {
                     // A CamLoad item equals the id of its device, so every model of it goes.
                     IDeviceItem item = m_devices[index];
-                    if (item.Equals((object)deviceId))
+                    if (item.Equals(deviceId))
                     {
                         Program.Log.LogLine("Device disconnected: " + item.ModelName);
                         item.Dispose();

@@ -797,7 +797,7 @@ namespace GARTARO.FirmwareUpdater.Components
 							int charactersFitted;
 							int linesFilled;
 
-							SizeF releaseSize = e.Graphics.MeasureString( set.DisplayName( DisplayedDevice ),
+							SizeF numberSize = e.Graphics.MeasureString( set.DisplayName( DisplayedDevice ),
 								boldFont, numberRect.Size, StringFormat.GenericDefault, out charactersFitted, out linesFilled );
 
 							string numberText = set.DisplayName( DisplayedDevice );
@@ -806,10 +806,10 @@ namespace GARTARO.FirmwareUpdater.Components
 							if( charactersFitted < numberText.Length )
 								numberText = numberText.Substring( 0, Math.Max( 0, charactersFitted - 3 ) ) + "...";
 
-							numberRect.Height = releaseSize.Height;
+							numberRect.Height = numberSize.Height;
 							// Centers the text vertically. A row 21 high with text 13 high places
 							// it 4 down.
-							numberRect.Y = e.Bounds.Y + ( e.Bounds.Height - releaseSize.Height ) / 2.0f;
+							numberRect.Y = e.Bounds.Y + ( e.Bounds.Height - numberSize.Height ) / 2.0f;
 							e.Graphics.DrawString( numberText, boldFont, brush, numberRect );
 						}
 

@@ -158,13 +158,13 @@ namespace GARTARO.FirmwareUpdater.Components
       if (device.IsFirmwarePackageUploadSupported)
       {
         InDeviceComponent firmwarePackage = device.FirmwarePackageComponent;
-        TableRowItem conversion = new TableRowItem("Firmware",
+        TableRowItem packageRow = new TableRowItem("Firmware",
                                                    true)
                                     {
                                       ComponentDeviceVersion = firmwarePackage.ComponentDisplayVersion + " (Sys. ?)",
                                       RawDeviceVersion = firmwarePackage.ComponentVersion
                                     };
-        table.Add(conversion);
+        table.Add(packageRow);
       }
 
       if (EnableComponentsDisplay(device))
@@ -379,8 +379,8 @@ namespace GARTARO.FirmwareUpdater.Components
 
       Label colUpdateFrom = new Label();
       colUpdateFrom.Text = "Update From";
-      colUpdateFrom.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, (Byte)(238));
-      colUpdateFrom.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom);
+      colUpdateFrom.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 238);
+      colUpdateFrom.Anchor = AnchorStyles.Top | AnchorStyles.Bottom;
       colUpdateFrom.TextAlign = ContentAlignment.MiddleCenter;
       colUpdateFrom.BackColor = RowColumnToColor(0, 0);
       // Header cells in columns 0 and 3 get no control and show only the CellPaint background.
@@ -388,8 +388,8 @@ namespace GARTARO.FirmwareUpdater.Components
 
       Label colUpdateTo = new Label();
       colUpdateTo.Text = "Update To";
-      colUpdateTo.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, (Byte)(238));
-      colUpdateTo.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom);
+      colUpdateTo.Font = new Font("Microsoft Sans Serif", 8.25f, FontStyle.Bold, GraphicsUnit.Point, 238);
+      colUpdateTo.Anchor = AnchorStyles.Top | AnchorStyles.Bottom;
       colUpdateTo.TextAlign = ContentAlignment.MiddleCenter;
       colUpdateTo.BackColor = RowColumnToColor(0, 0);
       panel.Controls.Add(colUpdateTo, 2, 0); // third column
@@ -403,30 +403,30 @@ namespace GARTARO.FirmwareUpdater.Components
 
         Label colComponentName = new Label();
         colComponentName.Text = list[rowIndex].ComponentName;
-        colComponentName.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right);
+        colComponentName.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Right;
         colComponentName.TextAlign = ContentAlignment.MiddleRight;
         colComponentName.BackColor = RowColumnToColor(newRowIndex, 0);
-        colComponentName.Font = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, ((Byte)(238)));
+        colComponentName.Font = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, 238);
         panel.Controls.Add(colComponentName, 0, newRowIndex);
 
         // Set up Update From column
 
         Label colDeviceVersion = new Label();
         colDeviceVersion.Text = list[rowIndex].ComponentDeviceVersion;
-        colDeviceVersion.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom);
+        colDeviceVersion.Anchor = AnchorStyles.Top | AnchorStyles.Bottom;
         colDeviceVersion.TextAlign = ContentAlignment.MiddleCenter;
         colDeviceVersion.BackColor = RowColumnToColor(newRowIndex, 1);
-        colDeviceVersion.Font = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, ((Byte)(238)));
+        colDeviceVersion.Font = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, 238);
         panel.Controls.Add(colDeviceVersion, 1, newRowIndex);
 
         // Set up Update To column
 
         Label colTargetVersion = new Label();
         colTargetVersion.Text = list[rowIndex].ComponentTargetVersion;
-        colTargetVersion.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom);
+        colTargetVersion.Anchor = AnchorStyles.Top | AnchorStyles.Bottom;
         colTargetVersion.TextAlign = ContentAlignment.MiddleCenter;
         colTargetVersion.BackColor = RowColumnToColor(newRowIndex, 2);
-        colTargetVersion.Font = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, ((Byte)(238)));
+        colTargetVersion.Font = new Font("Microsoft Sans Serif", 6.75f, FontStyle.Regular, GraphicsUnit.Point, 238);
         panel.Controls.Add(colTargetVersion, 2, newRowIndex);
 
         // Set up Icons column
@@ -435,7 +435,7 @@ namespace GARTARO.FirmwareUpdater.Components
         colIcon.Image = list[rowIndex].Icon;
         colIcon.Size = new Size((int)m_defaultRowStyle.Height, (int)m_defaultRowStyle.Height);
         colIcon.SizeMode = PictureBoxSizeMode.CenterImage;
-        colIcon.Anchor = (AnchorStyles)(AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left);
+        colIcon.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left;
         colIcon.BackColor = RowColumnToColor(newRowIndex, 3);
         panel.Controls.Add(colIcon, 3, newRowIndex);
       }

@@ -143,12 +143,12 @@ namespace GARTARO.FirmwareUpdater.Components__WPF_
 
         // A requery is forced only when going from no device to one or back. Changing straight
         // from one device to another does not force it here.
-        bool wasChanged = (m_device == null || value == null);
+        bool presenceChanged = (m_device == null || value == null);
         m_device = value;
         // Resetting the text also clears any error through its setter.
         this.UserEnteredSerialNumber = string.Empty;
         this.UpdateState(value);
-        if (wasChanged)
+        if (presenceChanged)
         {
           m_enterSerialNumberCommand.NotifyExecutionPossibilityChanged();
         }
@@ -184,10 +184,9 @@ namespace GARTARO.FirmwareUpdater.Components__WPF_
     /// </summary>
     private void EnterSerialNumber(string value)
     {
-      var processedSerialNumber = value;
       try
       {
-        m_device.UpgradeSerialNumber(processedSerialNumber);
+        m_device.UpgradeSerialNumber(value);
       }
       catch (ArgumentException)
       {
