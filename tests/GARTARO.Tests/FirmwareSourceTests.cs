@@ -205,7 +205,13 @@ namespace GARTARO.Tests
 			IDownloadManager manager = Program.DownloadManager;
 			PropertyChangedEventHandler onChange = (sender, e) =>
 				changes.Enqueue(e.PropertyName + "=" + manager.GetType().GetProperty(e.PropertyName).GetValue(manager));
-			IDownloadManagerDownloadCompleteHandler onCompleted = (success, message, remote, target) => completed.Enqueue(success + " " + remote.Split('/').Last());
+			// Completions wait until all four are queued, so that a fast first file does not end the batch early.
+			ManualResetEventSlim queued = new ManualResetEventSlim();
+			IDownloadManagerDownloadCompleteHandler onCompleted = (success, message, remote, target) =>
+			{
+				queued.Wait(10000);
+				completed.Enqueue(success + " " + remote.Split('/').Last());
+			};
 			Assert.All(sets, s => Assert.True(s.NeedsDownload));
 			manager.PropertyChanged += onChange;
 			manager.DownloadOperationCompleted += onCompleted;
@@ -215,6 +221,7 @@ namespace GARTARO.Tests
 				{
 					set.Download(manager);
 				}
+				queued.Set();
 				Assert.True(SpinWait.SpinUntil(() => completed.Count == 4 && sets.All(s => !s.IsDownloading), 10000));
 			}
 			finally
